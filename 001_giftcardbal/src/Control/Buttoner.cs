@@ -1,0 +1,13 @@
+using lori.lib.mob.Controller;
+using Xamarin.Forms;
+
+namespace giftcardbal.Control
+{
+    public class Buttoner : Button
+    {
+        public Buttoner()
+        {
+
+        }
+    }
+}

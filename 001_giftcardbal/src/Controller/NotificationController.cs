@@ -1,0 +1,137 @@
+using Plugin.LocalNotifications;
+using System;
+using System.Collections.Generic;
+using giftcardbal.Model;
+using giftcardbal.Resource;
+using lori.lib.mob.Controller;
+
+namespace giftcardbal.Controller
+{
+    /// <summary>
+    /// Schedules local reminder notifications with fixed ids, so that rescheduling replaces earlier
+    /// ones.
+    /// </summary>
+    public static class NotificationController
+    {
+        /// <summary>
+        /// 不使用显示设置，强迫提醒
+        /// </summary>
+        public static void Notification(string cardList)
+        {
+            try
+            {
+                // Cards use ids 100, 110 and 120 at 7, 14 and 28 days. Both branches share these
+                // ids, so a new call always replaces the previous set.
+                if (string.IsNullOrWhiteSpace(cardList) == false)
+                {
+                    //下面3个通知，1，2，4个星期后的通知
+                    var date = DateTime.Now.AddDays(7);
+                    CrossLocalNotifications.Current.Cancel(100);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderCard1_Title),
+                    string.Format(Notification_GetDescription(AppResources.Notification_ReminderCard1_Body), cardList), 100, date);
+
+                    CrossLocalNotifications.Current.Cancel(110);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderCard2_Title),
+                        string.Format(Notification_GetDescription(AppResources.Notification_ReminderCard2_Body), cardList), 110, DateTime.Now.AddDays(14));
+
+                    CrossLocalNotifications.Current.Cancel(120);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderCard3_Title),
+                        string.Format(Notification_GetDescription(AppResources.Notification_ReminderCard3_Body), cardList), 120, DateTime.Now.AddDays(28));
+
+                }
+                else
+                {
+                    //下面3个通知，1，2，4个星期后的通知
+                    var date = DateTime.Now.AddDays(7);
+                    CrossLocalNotifications.Current.Cancel(100);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderNoCard1_Title),
+                    string.Format(Notification_GetDescription(AppResources.Notification_ReminderNoCard1_Body), cardList), 100, date);
+
+                    CrossLocalNotifications.Current.Cancel(110);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderNoCard2_Title),
+                        string.Format(Notification_GetDescription(AppResources.Notification_ReminderNoCard2_Body), cardList), 110, DateTime.Now.AddDays(14));
+
+                    CrossLocalNotifications.Current.Cancel(120);
+                    CrossLocalNotifications.Current.Show(Notification_GetTitle(AppResources.Notification_ReminderNoCard3_Title),
+                        string.Format(Notification_GetDescription(AppResources.Notification_ReminderNoCard3_Body), cardList), 120, DateTime.Now.AddDays(28));
+                }
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> messageAttributes = new Dictionary<string, string>();
+                ExceptionController.AzureCrash(ex, messageAttributes);
+            }
+        }
+
+        static string Notification_GetTitle(string title)
+        {
+            // A resource value of "-" marks a missing translation and falls back to the first card
+            // reminder text.
+            if (title == "-")
+            {
+                return AppResources.Notification_ReminderCard1_Title;
+            }
+            return title;
+        }
+        static string Notification_GetDescription(string desc)
+        {
+            if (desc == "-")
+            {
+                return AppResources.Notification_ReminderCard1_Body;
+            }
+            return desc;
+        }
+
+        public static void CardReminder(GiftCard card)
+        {
+            // Each card uses ids from GiftCardId*10 to *10+3. Card 12, for example, uses 120 to
+            // 123. Card 10 would use 100 to 103, and card 12's base id 120 is the same as the
+            // third general reminder's id, so these ids can collide with the fixed ones.
+            int mulId = card.GiftCardId * 10;
+            if (card.ReminderActive)
+            {
+                var title = AppResources.Notification_ReminderGiftCardTitle;
+                var desc = string.Format(AppResources.Notification_ReminderGiftCard, card.GiftCardTypeName);
+                // A fixed date that is not in the future cancels that card's fixed reminder
+                // instead of scheduling it.
+                if (DateTime.Now < card.ReminderFixedDate)
+                {
+                    var date = card.ReminderFixedDate;
+                    CrossLocalNotifications.Current.Show(title, desc, mulId, date);
+                }
+                else
+                {
+                    CrossLocalNotifications.Current.Cancel(mulId);
+                }
+
+                if (card.ReminderFrequencyWeek > 0)
+                {
+                    //下面3个通知，1，2，3个周期后的通知
+                    var date = DateTime.Now;
+                    // With a two-week frequency, reminders fall 14, 28 and 42 days from now. They
+                    // are counted from the current time, so every call moves them later.
+                    var date1 = date.AddDays(card.ReminderFrequencyWeek * 7);
+                    var date2 = date.AddDays(card.ReminderFrequencyWeek * 7 * 2);
+                    var date3 = date.AddDays(card.ReminderFrequencyWeek * 7 * 3);
+
+                    CrossLocalNotifications.Current.Show(title, desc, mulId + 1, date1);
+                    CrossLocalNotifications.Current.Show(title, desc, mulId + 2, date2);
+                    CrossLocalNotifications.Current.Show(title, desc, mulId + 3, date3);
+                }
+                else
+                {
+                    CrossLocalNotifications.Current.Cancel(mulId + 1);
+                    CrossLocalNotifications.Current.Cancel(mulId + 2);
+                    CrossLocalNotifications.Current.Cancel(mulId + 3);
+                }
+                return;
+            }
+
+            // An inactive reminder cancels all four of the card's ids.
+            CrossLocalNotifications.Current.Cancel(mulId);
+            CrossLocalNotifications.Current.Cancel(mulId + 1);
+            CrossLocalNotifications.Current.Cancel(mulId + 2);
+            CrossLocalNotifications.Current.Cancel(mulId + 3);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using velrelor.lib.mob.Control;
+
+namespace giftcardbal.ViewModel
+{
+    [Preserve(AllMembers = true)]
+    public class MasterPageItem
+    {
+        public string Title { get; set; }
+        public string IconSource { get; set; }
+        public string IconHighlight { get; set; }
+        public Type TargetType { get; set; }
+    }
+}

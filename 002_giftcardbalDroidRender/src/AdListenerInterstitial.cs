@@ -1,0 +1,37 @@
+namespace giftcardbal.Droid.Render
+{
+    using System;
+    using Android.Gms.Ads;
+    using giftcardbal.Controller;
+    public class AdListenerInterstitial : AdListener
+    {
+        AdInterstitial adView { get; set; }
+        public AdListenerInterstitial(AdInterstitial ad)
+        {
+            adView = ad;
+        }
+
+        /// <summary>
+        /// Reloads as soon as the ad closes so the next show has a fresh ad. A load failure is only
+        /// logged, so closing never throws.
+        /// </summary>
+        public override void OnAdClosed()
+        {
+            base.OnAdClosed();
+            try
+            {
+                adView.LoadAd();
+            }
+            catch (Exception e)
+            {
+                DebugController.Log("Admob OnAdClosed:" + e.Message);
+            }
+        }
+
+        public override void OnAdLoaded()
+        {
+            DebugController.Log("InterstitialAd finished loading!");
+            base.OnAdLoaded();
+        }
+    }
+}
