@@ -1,0 +1,7 @@
+namespace velrelor.lib.mob.Global
+{
+    public static class VelrelorApp
+    {
+        public static bool IsTestMode { get; set; }
+    }
+}
