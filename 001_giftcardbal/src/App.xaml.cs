@@ -15,10 +15,7 @@ using giftcardbal.Model;
 using giftcardbal.PageView;
 using giftcardbal.ViewModel;
 
-using velrelor.lib.mob;
 using velrelor.lib.mob.Global;
-using velrelor.lib.std;
-using velrelor.lib.std.Util;
 
 namespace giftcardbal
 {

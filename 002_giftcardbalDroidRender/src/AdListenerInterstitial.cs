@@ -3,6 +3,7 @@ namespace giftcardbal.Droid.Render
     using System;
     using Android.Gms.Ads;
     using giftcardbal.Controller;
+    using lori.lib.mob.Controller;
     public class AdListenerInterstitial : AdListener
     {
         AdInterstitial adView { get; set; }

@@ -15,12 +15,15 @@ using Android.App;
 using Android.Views.InputMethods;
 using giftcardbal.Controller;
 using giftcardbal.Model;
+using lori.lib.mob.Controller;
+using lori.lib.mob.Model;
+using velrelor.lib.mob.Controller;
 namespace giftcardbal.Droid.Render
 {
     /// <summary>
-    /// Android side of ICommonFunction for device features.
+    /// Android side of IMobileApp for device features.
     /// </summary>
-    public class CommonFunctionDriod : ICommonFunction
+    public class CommonFunctionDriod : IMobileApp
     {
         public string GetDbPath(string directory)
         {
@@ -67,6 +70,16 @@ namespace giftcardbal.Droid.Render
                 ex.Add("Toast", message);
                 ExceptionController.AzureCrash(e, ex);
             }
+        }
+
+        public void LongPopupAlert(string message)
+        {
+            new AlertDialog.Builder(MainActivity.Instance).SetMessage(message).SetPositiveButton(AppResources.AppOk, (sender, e) => { }).Show();
+        }
+
+        public void ShortPopupAlert(string message)
+        {
+            new AlertDialog.Builder(MainActivity.Instance).SetMessage(message).SetPositiveButton(AppResources.AppOk, (sender, e) => { }).Show();
         }
 
         public string GetVersion()
@@ -138,7 +151,7 @@ namespace giftcardbal.Droid.Render
             catch (System.Exception e)
             {
                 ExceptionController.AzureCrash(e, "CommonFunctionDriod", "SendEmail");
-                App.CommonFunction.ShortAlert(AppResources.AppError + ":" + e.Message);
+                App.MobileApp.ShortAlert(AppResources.AppError + ":" + e.Message);
             }
         }
 

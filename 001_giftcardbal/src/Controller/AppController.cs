@@ -91,7 +91,7 @@ namespace giftcardbal.Controller
                 }
                 catch (Exception ex)
                 {
-                    lori.lib.mob.Controller.ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
+                    velrelor.lib.mob.Controller.ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
                 }
                 App.MobileApp.ShortAlert(AppResources.AppCompleted);
                 return true;
@@ -111,7 +111,7 @@ namespace giftcardbal.Controller
                 }
                 catch (Exception ex)
                 {
-                    lori.lib.mob.Controller.ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
+                    velrelor.lib.mob.Controller.ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
                     return false;
                 }
                 App.MobileApp.ShortAlert(AppResources.AppCompleted);

@@ -18,7 +18,7 @@ namespace giftcardbal.Controller
         {
             database = new SQLiteAsyncConnection(dbPath, false);
             database.CreateTableAsync<lori.lib.mob.Model.DeviceSetting>().Wait();
-            database.CreateTableAsync<lori.lib.mob.Model.DeviceUpgrade>().Wait();
+            database.CreateTableAsync<velrelor.lib.mob.Model.DeviceUpgrade>().Wait();
             database.CreateTableAsync<RegionType>().Wait();
             database.CreateTableAsync<GiftCardType>().Wait();
             database.CreateTableAsync<GiftCardTypeQuery>().Wait();
@@ -68,12 +68,12 @@ where giftcardimageid not in (
 
         #endregion
         #region "DeviceUpgrade"
-        public Task<lori.lib.mob.Model.DeviceUpgrade> DeviceUpgrade_Get(int id)
+        public Task<velrelor.lib.mob.Model.DeviceUpgrade> DeviceUpgrade_Get(int id)
         {
-            return database.Table<lori.lib.mob.Model.DeviceUpgrade>().Where(i => i.DeviceUpgradeId == id).FirstOrDefaultAsync();
+            return database.Table<velrelor.lib.mob.Model.DeviceUpgrade>().Where(i => i.DeviceUpgradeId == id).FirstOrDefaultAsync();
         }
 
-        public Task<int> DeviceUpgrade_Save(lori.lib.mob.Model.DeviceUpgrade item)
+        public Task<int> DeviceUpgrade_Save(velrelor.lib.mob.Model.DeviceUpgrade item)
         {
             return database.InsertOrReplaceAsync(item);
         }

@@ -14,9 +14,7 @@ using Newtonsoft.Json;
 using FFImageLoading;
 using FFImageLoading.Transformations;
 using FFImageLoading.Work;
-using FFImageLoading.Helpers;
 using FFImageLoading.Cache;
-using FFImageLoading.Extensions;
 
 namespace giftcardbal.Controller
 {
@@ -97,7 +95,7 @@ namespace giftcardbal.Controller
                         result.FileText = s;
                         result.Success = true;
 
-                        velrelor.lib.mob.Controller.DebugController.Log("Read File:" + System.IO.Path.Combine(folder.Path, file.Name));
+                        lori.lib.mob.Controller.DebugController.Log("Read File:" + System.IO.Path.Combine(folder.Path, file.Name));
 
                         return result;
                     }
@@ -144,7 +142,7 @@ namespace giftcardbal.Controller
             IFile file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
             await file.WriteAllTextAsync(fileText);
 
-            velrelor.lib.mob.Controller.DebugController.Log("Write File:" + System.IO.Path.Combine(folder.Path, file.Name));
+            lori.lib.mob.Controller.DebugController.Log("Write File:" + System.IO.Path.Combine(folder.Path, file.Name));
             return file;
         }
 
@@ -163,7 +161,7 @@ namespace giftcardbal.Controller
                 }
             }
 
-            velrelor.lib.mob.Controller.DebugController.Log("Write PNG:" + filePath);
+            lori.lib.mob.Controller.DebugController.Log("Write PNG:" + filePath);
             return true;
         }
 
@@ -184,7 +182,7 @@ namespace giftcardbal.Controller
                 outputStream.Write(bytes, 0, bytes.Length);
             }
 
-            velrelor.lib.mob.Controller.DebugController.Log("Write PNG:" + filePath);
+            lori.lib.mob.Controller.DebugController.Log("Write PNG:" + filePath);
             return true;
         }
 

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 using Newtonsoft.Json;
 
 namespace giftcardbal.Controller

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 using giftcardbal.ViewModel;
 
 namespace giftcardbal.Controller

@@ -1,7 +1,7 @@
 using giftcardbal.Model;
 using giftcardbal.PageView;
 using giftcardbal.Resource;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 using lori.lib.mob.Model;
 using System;
 using System.Linq;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using giftcardbal.Model;
 using giftcardbal.Resource;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 
 namespace giftcardbal.Controller
 {

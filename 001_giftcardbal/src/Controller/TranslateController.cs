@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using giftcardbal.PageView;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 using lori.lib.mob.Model;
 using Xamarin.Forms;
 

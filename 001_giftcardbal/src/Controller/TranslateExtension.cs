@@ -1,5 +1,5 @@
 using giftcardbal.Resource;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 using System;
 using System.Reflection;
 using System.Resources;

@@ -6,10 +6,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using lori.lib.std;
-using lori.lib.std.Util;
-using lori.lib.mob;
-using lori.lib.mob.Util;
 
 namespace giftcardbal.PageView
 {

@@ -1,8 +1,4 @@
 using giftcardbal.Controller;
-using giftcardbal.ViewModels;
-using lori.lib.mob.Helper;
-using lori.lib.mob.ViewModels;
-using lori.lib.std.View;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;

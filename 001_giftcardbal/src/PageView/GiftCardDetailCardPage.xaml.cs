@@ -13,6 +13,7 @@ using Xamarin.Forms.Xaml;
 
 namespace giftcardbal.PageView
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GiftCardDetailCardPage : ContentPage, IAdPage
     {
         public int AppearingCount { get; set; }
@@ -21,6 +22,8 @@ namespace giftcardbal.PageView
 
         public GiftCardDetailCardPage()
         {
+            // Builds the XAML tree; named fields like etBalance and adMob stay null until this
+            // runs.
             InitializeComponent();
 
             if (Device.RuntimePlatform == Device.UWP)

@@ -12,8 +12,12 @@ namespace giftcardbal.PageView
     {
         public int AppearingCount { get; set; }
 
+        /// <summary>
+        /// Does not set BindingContext; the bound commands and fields come from elsewhere.
+        /// </summary>
         public GiftCardDetailEditPage()
         {
+            // Must run first: builds the named controls from the XAML.
             InitializeComponent();
 
             // Device.RuntimePlatform is compared as a plain string, so the speaker image stays

@@ -11,11 +11,9 @@ using Rg.Plugins.Popup.Services;
 
 using giftcardbal.Util;
 using giftcardbal.Model;
-using giftcardbal.Social;
 using giftcardbal.Controller;
 using giftcardbal.Resource;
-using velrelor.lib.mob.Model;
-using velrelor.lib.mob.Setting;
+using lori.lib.mob.Model;
 
 namespace giftcardbal.PageView
 {

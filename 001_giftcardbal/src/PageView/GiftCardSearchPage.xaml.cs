@@ -48,7 +48,7 @@ namespace giftcardbal.PageView
             // Load interstitial Ad.
             if (!Controller.AdvertController.IsAdFree())
             {
-                DependencyService.Get<velrelor.lib.mob.Model.IAdInterstitial>().LoadAd();
+                DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().LoadAd();
             }
 
             // Initial search text.
@@ -58,7 +58,7 @@ namespace giftcardbal.PageView
             BindRegionList();
 
             // USER GUIDE : Display only once.
-            var appSetting = await App.Database.AppSetting_Get(velrelor.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+            var appSetting = await App.Database.AppSetting_Get(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
             // The help is skipped in demo mode and on macOS. The flag is saved only when the help
             // was actually shown, so a skipped guide appears later outside those cases.
             if (appSetting.SettingValue != "true" && !App.IsDemoMode && Device.RuntimePlatform != Device.macOS)
@@ -283,7 +283,7 @@ namespace giftcardbal.PageView
                     }
                     // The card is saved before AppLink_Save and before it becomes App.CurrentCard,
                     // so the detail page opens a stored card.
-                    await Controller.GiftCardController.GiftCard_Save(newCard, isNew: true);
+                    await Controller.GiftCardController.GiftCard_Save(newCard, isNewItem: true);
 
                     // Save website link of card in setting.
                     Controller.GiftCardController.AppLink_Save(newCard);
@@ -294,7 +294,7 @@ namespace giftcardbal.PageView
                     pageCardDetail.isNewItem = true;
 
                     // Display advertisement when gift card detail view.
-                    DependencyService.Get<velrelor.lib.mob.Model.IAdInterstitial>().ShowAd();
+                    DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().ShowAd();
 
                     // Only display one more time when desktop. App will be closed once user navigate back from card detail page.
                     if (Device.RuntimePlatform == Device.UWP)

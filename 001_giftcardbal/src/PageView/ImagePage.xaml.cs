@@ -6,10 +6,7 @@ using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using velrelor.lib.std;
-using velrelor.lib.mob.Util;
-using velrelor.lib.mob.Model;
-using velrelor.lib.mob.MobDb;
+using lori.lib.mob.Model;
 
 using giftcardbal.Util;
 using giftcardbal.ViewModel;

@@ -69,7 +69,7 @@ namespace giftcardbal.PageView
                 DependencyService.Get<velrelor.lib.mob.Controller.ILocalize>().SetLocale(c);
 
                 // Not awaited, so ad warmup runs alongside the remaining startup steps.
-                _ = App.MobileApp.AdWarmup(); // preload ads
+                App.MobileApp.AdWarmup(); // preload ads
 
                 var setting = await AppController.AppSetting_Load();
 
@@ -90,7 +90,7 @@ namespace giftcardbal.PageView
                 AppController.DeviceSetting = setting;
 
                 // test mode
-                if ((await App.Database.AppSetting_Get(velrelor.lib.mob.Model.AppSettingKey.TestMode)).SettingValue == "true")
+                if ((await App.Database.AppSetting_Get(lori.lib.mob.Model.AppSettingKey.TestMode)).SettingValue == "true")
                 {
                     App.IsTestMode = true;
                 }
@@ -172,7 +172,7 @@ namespace giftcardbal.PageView
             {
                 if (await DisplayAlert("", Resource.AppResources.LoadingPage_HelpConfirm, Resource.AppResources.AppYes, Resource.AppResources.AppNo))
                 {
-                    var body = "EmailCode=" + velrelor.lib.mob.Model.EmailInfo.EmailBugLoadingPage + "\r\n";
+                    var body = "EmailCode=" + lori.lib.mob.Model.EmailInfo.EmailBugLoadingPage + "\r\n";
                     body = body + AppController.Email_AppInfo() + "\r\n";
                     if (!string.IsNullOrWhiteSpace(errorMessage))
                     {
@@ -193,7 +193,7 @@ namespace giftcardbal.PageView
                     {
                         body = body + "GiftCardType=" + GiftCardTypeController.GiftCardTypeList.Count.ToString() + "\r\n";
                     }
-                    App.MobileApp.SendEmail(AppController.app_email, AppController.app_name + " - " + velrelor.lib.mob.Model.EmailInfo.EmailBugLoadingPage, body, new List<velrelor.lib.mob.Model.EmailAttachment>());
+                    App.MobileApp.SendEmail(AppController.app_email, AppController.app_name + " - " + lori.lib.mob.Model.EmailInfo.EmailBugLoadingPage, body, new List<lori.lib.mob.Model.EmailAttachment>());
                 }
             });
         }

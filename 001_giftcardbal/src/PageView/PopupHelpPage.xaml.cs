@@ -156,4 +156,21 @@ namespace giftcardbal.PageView
             LoadWebsitePage();
         }
     }
+
+    /// <summary>
+    /// Selects which help topic the help popup shows.
+    /// </summary>
+    public enum PopupHelpType
+    {
+        AppGiftCard,
+        AppGiftCardEdit,
+        AppGiftCardCustomise,
+        AppGiftCardSearch,
+        AppGiftCardPhoto,
+        AppBalanceCheck,
+        AppBalanceCheckSms,
+        AppAbout,
+        AppHelp,
+        AppIntro,
+    }
 }

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 
@@ -18,7 +17,7 @@ using giftcardbal.Control;
 using giftcardbal.Controller;
 using giftcardbal.Resource;
 using lori.lib.mob.Model;
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
 
 namespace giftcardbal.PageView
 {

@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using velrelor.lib.mob.Control;
+using lori.lib.mob.Control;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using giftcardbal.Resource;
 using giftcardbal.Controller;
-using velrelor.lib.std.Model;
 using velrelor.lib.mob.Controller;
 using PCLStorage;
 

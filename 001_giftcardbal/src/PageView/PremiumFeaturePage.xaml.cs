@@ -1,4 +1,5 @@
-using lori.lib.mob.Controller;
+using velrelor.lib.mob.Controller;
+using velrelor.lib.mob.Model;
 using lori.lib.mob.Model;
 using System;
 using System.IO;

@@ -3,8 +3,6 @@ using Xamarin.Forms.Xaml;
 using giftcardbal.ViewModel;
 using System.Net.Http;
 using lori.lib.mob.Control;
-using giftcardbal.Model.Dto;
-using lori.lib.std;
 using giftcardbal.Util;
 using giftcardbal.Controller;
 

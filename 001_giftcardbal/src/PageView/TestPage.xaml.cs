@@ -1,6 +1,8 @@
 using giftcardbal.Controller;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
+using giftcardbal.Model;
 using Xamarin.Forms;
 
 namespace giftcardbal.PageView
@@ -71,6 +73,20 @@ namespace giftcardbal.PageView
             await AppController.SyncSetting(this);
         }
 
+        /// <summary>
+        /// Adds a demo card of each active card type of the region picked.
+        /// </summary>
+        async void btnDemo_Clicked(object sender, System.EventArgs e)
+        {
+            var region = pkRegion.SelectedItem as RegionType;
+            if (region == null) return;
+
+            foreach (var type in GiftCardTypeController.GiftCardTypeList.FindAll(t => t.fk_RegionTypeId == region.RegionTypeId && t.IsActive))
+            {
+                await CreateCardAsync(type.GiftCardTypeId, "", "6280001234567890", "1234");
+            }
+        }
+
         async void btnVideo_Clicked(object sender, System.EventArgs e)
         {
             // Set before LoadingPage is created so that page sees demo mode.
@@ -79,6 +95,53 @@ namespace giftcardbal.PageView
             Application.Current.MainPage = new LoadingPage(false);
         }
 
+        public async Task CreateCardAsync(int gcId, string userCardName, string gcNumber, string gcPassword, string photo = "", string receipt = "")
+        {
+            // 1 marks "no front photo"; the front image key is only set when the id differs from
+            // 1.
+            int photoid = 1;
+            if (!string.IsNullOrWhiteSpace(photo))
+            {
+                var gci = new GiftCardImage();
+                // Both blobs hold the same decoded bytes, so no separate thumbnail is made. Text
+                // that is not valid base64 throws FormatException before anything is saved.
+                gci.ThumbnailBlob = Convert.FromBase64String(photo);
+                gci.ImageBlob = Convert.FromBase64String(photo);
+                await GiftCardController.GiftCardImage_Save(gci, "");
+                // The id is read from the image after the save, so the save must finish first.
+                photoid = gci.GiftCardImageId;
+            }
+            int rid = 1;
+            if (!string.IsNullOrWhiteSpace(receipt))
+            {
+                var gci = new GiftCardImage();
+                gci.ThumbnailBlob = Convert.FromBase64String(receipt);
+                gci.ImageBlob = Convert.FromBase64String(receipt);
+                await GiftCardController.GiftCardImage_Save(gci, "");
+                rid = gci.GiftCardImageId;
+            }
+            var type = GiftCardTypeController.GiftCardTypeList.FirstOrDefault(g => g.GiftCardTypeId == gcId);
+            var gc = new GiftCard();
+            gc.fk_GiftCardTypeId = type.GiftCardTypeId;
+            gc.GiftCardType = type;
+            gc.CardName = "";
+            // Only card type 1 keeps the user's card name; other types save an empty name.
+            if (gc.fk_GiftCardTypeId == 1)
+            {
+                gc.CardName = userCardName;
+            }
+            gc.CardNumber = gcNumber;
+            gc.CardPassword = gcPassword;
+            gc.Description = Resource.AppResources.GiftCardListPage_DemoCard;
+            if (photoid != 1) { 
+                gc.fk_GiftCardImageId_PhotoFront = photoid;
+            }
+            if (rid != 1)
+            {
+                gc.fk_GiftCardImageId_PhotoReceipt = rid;
+            }
 
+            await GiftCardController.GiftCard_Save(gc, true);
+        }
     }
 }

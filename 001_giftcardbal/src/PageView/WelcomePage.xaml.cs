@@ -7,7 +7,7 @@ using Rg.Plugins.Popup.Services;
 
 namespace giftcardbal.PageView
 {
-    [velrelor.lib.mob.Control.PreserveAttribute(AllMembers = true)]
+    [lori.lib.mob.Control.PreserveAttribute(AllMembers = true)]
     public partial class WelcomePage : CarouselPage
     {
         public WelcomePage()

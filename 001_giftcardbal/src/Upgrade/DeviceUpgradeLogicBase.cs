@@ -1,7 +1,7 @@
 using giftcardbal.Controller;
 using giftcardbal.Model;
 
-using velrelor.lib.mob.Controller;
+using lori.lib.mob.Model;
 using velrelor.lib.mob.Model;
 
 using Newtonsoft.Json;

@@ -862,7 +862,7 @@ namespace giftcardbal.ViewModel
                 newCard.fk_GiftCardImageId_PhotoReceipt = gci.GiftCardImageId;
             }
 
-            await GiftCardController.GiftCard_Save(newCard, isBulk: false);
+            await GiftCardController.GiftCard_Save(newCard, isNewItem: false);
             ((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new GiftCardListPage());
 
         }

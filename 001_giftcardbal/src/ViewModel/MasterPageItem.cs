@@ -1,5 +1,5 @@
 using System;
-using velrelor.lib.mob.Control;
+using lori.lib.mob.Control;
 
 namespace giftcardbal.ViewModel
 {

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using velrelor.lib.mob.Model;
+using lori.lib.mob.Model;
 using Xamarin.Forms;
 
 using giftcardbal.Controller;

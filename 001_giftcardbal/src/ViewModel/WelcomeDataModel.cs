@@ -3,7 +3,7 @@ namespace giftcardbal.ViewModel
 	/// <summary>
 	/// Keeps all members so the welcome slides can still bind to them after linking.
 	/// </summary>
-	[velrelor.lib.mob.Control.Preserve(AllMembers = true)]
+	[lori.lib.mob.Control.Preserve(AllMembers = true)]
 	public class WelcomeDataModel
 	{
 		public static System.Collections.Generic.IList<WelcomeDataModel> All
