@@ -114,6 +114,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in now.Concat(PopupNavigation.Instance.PopupStack))
             {
                 page.IsPlatformEnabled = true;
+                NameElements(page);
                 foreach (var webView in Descendants(page).OfType<FormsWebView>().Where(w => w.Renderer == null))
                 {
                     webView.Renderer = new WebViewRenderer(webView);
@@ -129,6 +130,24 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in added)
             {
                 page.SendAppearing();
+            }
+        }
+
+        /// <summary>
+        /// Gives each element its x:Name as StyleId, as compiled XAML does, for pages loaded at run
+        /// time too.
+        /// </summary>
+        private static void NameElements(Page page)
+        {
+            var scope = NameScope.GetNameScope(page);
+            var names = scope == null ? null : typeof(NameScope).GetField("_names", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                ?.GetValue(scope) as Dictionary<string, object>;
+            foreach (var name in names ?? new Dictionary<string, object>())
+            {
+                if (name.Value is Element element && string.IsNullOrEmpty(element.StyleId))
+                {
+                    element.StyleId = name.Key;
+                }
             }
         }
 
@@ -181,6 +200,7 @@ namespace Xamarin.Forms.Platform.Android
             var elements = Elements();
             return elements.FirstOrDefault(e => e.StyleId == nameOrText)
                 ?? elements.FirstOrDefault(e => TextOf(e) == nameOrText)
+                ?? elements.FirstOrDefault(e => ImageOf(e) == nameOrText)
                 ?? throw new InvalidOperationException("Nothing on the screen is named or reads \"" + nameOrText + "\"");
         }
 
@@ -310,7 +330,12 @@ namespace Xamarin.Forms.Platform.Android
         public string Draw()
         {
             var text = new StringBuilder();
-            foreach (var page in Pages())
+            var pages = Pages();
+            foreach (var masterDetail in pages.OfType<MasterDetailPage>().Where(m => !m.IsPresented).ToList())
+            {
+                pages.Remove(masterDetail.Master);
+            }
+            foreach (var page in pages)
             {
                 text.AppendLine("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"")
                     + string.Concat(page.ToolbarItems.Select(t => " [" + t.Text + "]")));
@@ -401,6 +426,11 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        private static string ImageOf(Element element)
+        {
+            return SourceName((element as Button)?.ImageSource ?? (element as ImageButton)?.Source ?? (element as Image)?.Source);
+        }
+
         private static string SourceName(ImageSource source)
         {
             return source is FileImageSource file ? file.File : source == null ? null : "(picture)";
@@ -414,7 +444,7 @@ namespace Xamarin.Forms.Platform.Android
             switch (element)
             {
                 case Label label: detail = " \"" + TextOf(label) + "\""; break;
-                case Button button: detail = " [" + button.Text + "]"; break;
+                case Button button: detail = " [" + (string.IsNullOrEmpty(button.Text) ? ImageOf(button) : button.Text) + "]"; break;
                 case ImageButton imageButton: detail = " [" + SourceName(imageButton.Source) + "]"; break;
                 case Image image: detail = " " + SourceName(image.Source); break;
                 case Entry entry: detail = " \"" + entry.Text + "\"" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")"); break;

@@ -15,7 +15,7 @@ namespace giftcardbal.Phone
     public class Phone
     {
         public const string Commands = "screen, tap <name or text>, type <name> <text>, pick <name> <index or text>, switch <name> on|off, "
-            + "date <name> <yyyy-MM-dd>, row <name> <index>, menu <index or title>, tab <index or title>, back, answer <yes|no|button|text>, "
+            + "date <name> <yyyy-MM-dd>, row <name> <index>, menu [index or title], tab <index or title>, back, answer <yes|no|button|text>, "
             + "link <uri>, js <callback> <text>, wait <ms>, quit";
 
         private Phone(MainActivity activity)
@@ -39,6 +39,7 @@ namespace giftcardbal.Phone
             var activity = new MainActivity();
             activity.PerformCreate(null);
             var phone = new Phone(activity);
+            phone.WaitFor(() => !phone.Screen.Elements().Any(e => e.StyleId == "slLoading"), 20000);
             phone.Settle();
             return phone;
         }
@@ -119,12 +120,18 @@ namespace giftcardbal.Phone
                 default:
                     throw new InvalidOperationException("Unknown command; the commands are: " + Commands);
             }
+            Screen.Refresh();
             Settle();
         }
 
         private void Menu(string indexOrTitle)
         {
             var shell = Screen.Pages().OfType<MasterDetailPage>().FirstOrDefault() ?? throw new InvalidOperationException("No menu on this screen");
+            shell.IsPresented = true;
+            if (indexOrTitle.Length == 0)
+            {
+                return;
+            }
             var list = Xamarin.Forms.Platform.Android.Screen.Descendants(shell.Master).OfType<ListView>().First();
             var items = list.ItemsSource.Cast<object>().ToList();
             int index;
@@ -136,7 +143,6 @@ namespace giftcardbal.Phone
             {
                 throw new InvalidOperationException("The menu has no item " + indexOrTitle);
             }
-            shell.IsPresented = true;
             list.NotifyRowTapped(index, null);
         }
 

@@ -103,7 +103,7 @@ namespace giftcardbal.Server
                 await MakeSeed(args[seed + 1], CatalogueData.Load());
                 return;
             }
-            var storeFolder = Environment.GetEnvironmentVariable("GCB_SERVER_STORE") ?? Path.Combine(Directory.GetCurrentDirectory(), "store");
+            var storeFolder = Environment.GetEnvironmentVariable("GCB_SERVER_STORE") ?? Path.Combine(AppContext.BaseDirectory, "store");
             await Build(args, storeFolder).RunAsync();
         }
 

@@ -1,0 +1,106 @@
+using System.Linq;
+using giftcardbal.Controller;
+using giftcardbal.Model;
+using giftcardbal.PageView;
+using Xamarin.Forms;
+using Xunit;
+
+namespace giftcardbal.Tests
+{
+    public class CardTests
+    {
+        public static GiftCard SaveCard(TestPhone phone, int typeId, string name = null, string number = null)
+        {
+            var card = new GiftCard { fk_GiftCardTypeId = typeId, CardName = name, CardNumber = number };
+            phone.Await(GiftCardController.GiftCard_Save(card, true));
+            return card;
+        }
+
+        /// <summary>
+        /// Opens a card's detail page from the list.
+        /// </summary>
+        public static void OpenCard(TestPhone phone, int row)
+        {
+            phone.Run("menu 0", "row listView " + row);
+            phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the card page");
+            phone.CloseHelp();
+        }
+
+        [Fact]
+        public void J4_CardListSortsByName_TapOpensTheCard()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                SaveCard(phone, 1, "Zeta");
+                SaveCard(phone, 100);
+                phone.Run("menu 0");
+                var rows = phone.Screen.Draw();
+                Assert.True(rows.IndexOf("Coffee House") >= 0 && rows.IndexOf("Coffee House") < rows.IndexOf("Zeta"), rows + phone.Cards().Count + " src " + ((System.Collections.IEnumerable)((ListView)phone.Screen.Find("listView")).ItemsSource)?.Cast<object>().Count());
+                OpenCard(phone, 1);
+                Assert.Equal("Zeta", App.CurrentCard.CardName);
+            }
+        }
+
+        [Fact]
+        public void J5_AddCardFromCatalogue()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.Run("menu Add card", "tap iconreturn.png", "pick pkRegion United States", "type etSearch coffee");
+                phone.Run("row listView 0", "answer yes");
+                phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the new card");
+                var card = phone.Cards().Single();
+                Assert.Equal(100, card.fk_GiftCardTypeId);
+                Assert.Contains("TOAST: Card added", phone.Output);
+                Assert.Contains("AD: interstitial", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void J5_SearchWithoutMatchOffersOtherCard()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.Run("menu Add card", "tap iconreturn.png", "pick pkRegion Australia", "type etSearch zzz");
+                Assert.Contains("row 0: ", phone.Screen.Draw());
+                Assert.Contains("Other card", phone.Screen.Draw());
+                Assert.Contains("TOAST: Not found", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void J7_EditSaveCopyDelete()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                SaveCard(phone, 1, "Mine", "111");
+                OpenCard(phone, 0);
+                phone.Run("tab 1", "type etCardNumber 222", "type etBalance 12.5", "tap icontick.png");
+                phone.WaitFor(() => phone.Cards().Single().CardNumber == "222", "the saved number");
+                Assert.Equal(12.5, phone.Cards().Single().Balance);
+
+                phone.Run("tap Options", "answer Copy", "answer yes");
+                phone.WaitFor(() => phone.Cards().Count == 2, "the copy");
+
+                OpenCard(phone, 0);
+                phone.Run("tap Options", "answer Delete", "answer yes");
+                phone.WaitFor(() => phone.Cards().Count == 1, "the deletion");
+            }
+        }
+
+        [Fact]
+        public void J6_RefreshCatalogueFromServer()
+        {
+            using (var phone = TestPhone.OnCardList(server: true))
+            {
+                phone.Await(phone.Db.database.ExecuteAsync("delete from RegionType where RegionTypeId = 102"));
+                phone.Await(phone.Db.database.ExecuteAsync("delete from GiftCardType where GiftCardTypeId = 103"));
+                phone.Run("menu Add card", "tap iconreturn.png", "tap btnRefresh", "answer yes");
+                phone.WaitFor(() => phone.Output.Contains("TOAST: Completed"), "the refresh");
+                Assert.NotNull(phone.Await(phone.Db.database.FindAsync<RegionType>(102)));
+                Assert.Contains(GiftCardTypeController.GiftCardTypeList, t => t.GiftCardTypeId == 103);
+                Assert.Equal(3, ((Picker)phone.Screen.Find("pkRegion")).Items.Count);
+            }
+        }
+    }
+}
