@@ -201,7 +201,22 @@ namespace Xamarin.Forms.Platform.Android
             return elements.FirstOrDefault(e => e.StyleId == nameOrText)
                 ?? elements.FirstOrDefault(e => TextOf(e) == nameOrText)
                 ?? elements.FirstOrDefault(e => ImageOf(e) == nameOrText)
+                ?? ByType(elements, nameOrText)
                 ?? throw new InvalidOperationException("Nothing on the screen is named or reads \"" + nameOrText + "\"");
+        }
+
+        /// <summary>
+        /// An unnamed element by its type and place among those of its type, as Switch or Entry[2].
+        /// </summary>
+        private static Element ByType(List<Element> elements, string typeAndIndex)
+        {
+            var parts = typeAndIndex.TrimEnd(']').Split('[');
+            int index = 0;
+            if (parts.Length > 2 || (parts.Length == 2 && !int.TryParse(parts[1], out index)))
+            {
+                return null;
+            }
+            return elements.Where(e => e.GetType().Name == parts[0]).Skip(index).FirstOrDefault();
         }
 
         public T Find<T>(string name) where T : Element

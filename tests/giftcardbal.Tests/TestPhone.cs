@@ -75,6 +75,10 @@ namespace giftcardbal.Tests
                 field.Item1.SetValue(null, field.Item2);
             }
             velrelor.lib.mob.Global.VelrelorApp.IsTestMode = false;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
             Plugin.LocalNotifications.LocalNotificationsImplementation.Scheduled.Clear();
             while (PopupNavigation.Instance.PopupStack.Count > 0)
             {
@@ -85,6 +89,11 @@ namespace giftcardbal.Tests
         public Xamarin.Forms.Platform.Android.Screen Screen
         {
             get { return Phone.Screen; }
+        }
+
+        public lori.lib.mob.Model.DeviceSetting Setting()
+        {
+            return Await(Db.DeviceSetting_Get());
         }
 
         public DbController Db

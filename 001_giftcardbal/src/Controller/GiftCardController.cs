@@ -102,10 +102,9 @@ namespace giftcardbal.Controller
             try
             {
 
-                // Each card owns four notification ids starting at its GiftCardId (id to id+3).
-                // Cards whose ids differ by less than 4 share ids, so deleting one also cancels
-                // the other's reminders.
-                int eventId1 = item.GiftCardId;
+                // Each card owns the four reminder ids CardReminder gives it (GiftCardId*10 to
+                // GiftCardId*10+3).
+                int eventId1 = item.GiftCardId * 10;
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1);
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+1);
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+2);

@@ -124,7 +124,8 @@ namespace giftcardbal.Upgrade
 			if (fr.Success)
 			{
 				// Existing cards are cleared before import, so rerunning after an interruption
-				// does not duplicate them.
+				// does not duplicate them. Saving a card reads the setting, as in v0092.
+				AppController.DeviceSetting = await AppController.AppSetting_Load();
 				await App.Database.database.DeleteAllAsync<GiftCard>();
 				List<GiftCard> giftCardList = JsonConvert.DeserializeObject <List<GiftCard>>(fr.FileText);
 				foreach (GiftCard card in giftCardList)
@@ -135,6 +136,7 @@ namespace giftcardbal.Upgrade
 					card.fk_GiftCardTypeId = card.GiftCardTypeId;
 					await GiftCardController.GiftCard_Save(card, false);
 				}
+				AppController.DeviceSetting = null;
 			}
 
 			// The whole old data folder is removed only after both files have been handled.
@@ -242,6 +244,7 @@ namespace giftcardbal.Upgrade
 			if (deviceSetting.Purchase_AdFree)
 			{
 				deviceSetting.Purchase_AdFree_EndDate = new System.DateTime(2999, 1, 1);
+				await App.Database.DeviceSetting_Save(deviceSetting);
 			}
 
 			return true;

@@ -62,7 +62,7 @@ namespace giftcardbal.ViewModel
             LanguageList = cultureList.OrderBy(c => c.EnglishName).ToList();
 
             // 选定档
-            var appSetting = await App.Database.AppSetting_Get(AppSettingKey.CultureCode);
+            var appSetting = await App.Database.AppSetting_Get(AppSettingKey.SwitchLanguage);
             if (!string.IsNullOrWhiteSpace(appSetting.SettingValue))
             {
                 this.Language = cultureList.FirstOrDefault(c => c.Name == appSetting.SettingValue);
@@ -90,7 +90,7 @@ namespace giftcardbal.ViewModel
 
                 if (Coupon?.ToLower() == "test")
                 {
-                    var appSetting = await App.Database.AppSetting_Get(AppSettingKey.SystemRunMode);
+                    var appSetting = await App.Database.AppSetting_Get(AppSettingKey.TestMode);
                     appSetting.SettingValue = "true";
                     await App.Database.AppSetting_Save(appSetting);
                     Coupon = "";
