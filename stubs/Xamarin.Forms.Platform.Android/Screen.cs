@@ -180,6 +180,17 @@ namespace Xamarin.Forms.Platform.Android
                     elements.AddRange(Descendants(page).Where(IsShown));
                 }
             }
+            foreach (var list in elements.OfType<ListView>().ToList())
+            {
+                var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (var i = 0; i < rows.Count; i++)
+                {
+                    if (rows[i] is ViewCell cell && cell.View != null)
+                    {
+                        elements.AddRange(new[] { cell.View }.Concat(Descendants(cell.View)).Where(IsShownIn(cell.View)));
+                    }
+                }
+            }
             return elements;
         }
 
@@ -197,12 +208,36 @@ namespace Xamarin.Forms.Platform.Android
 
         public Element Find(string nameOrText)
         {
-            var elements = Elements();
+            return Find(nameOrText, e => true);
+        }
+
+        /// <summary>
+        /// The first element that fits, by x:Name, then text, then picture, then type.
+        /// </summary>
+        public Element Find(string nameOrText, Func<Element, bool> fits)
+        {
+            var elements = Elements().Where(fits).ToList();
             return elements.FirstOrDefault(e => e.StyleId == nameOrText)
                 ?? elements.FirstOrDefault(e => TextOf(e) == nameOrText)
                 ?? elements.FirstOrDefault(e => ImageOf(e) == nameOrText)
                 ?? ByType(elements, nameOrText)
                 ?? throw new InvalidOperationException("Nothing on the screen is named or reads \"" + nameOrText + "\"");
+        }
+
+        private static bool TakesTaps(Element element)
+        {
+            if (element is Button || element is ImageButton || element is ToolbarItem || element is InputView)
+            {
+                return true;
+            }
+            for (var e = element as View; e != null; e = e.Parent as View)
+            {
+                if (e.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -229,7 +264,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public void Tap(string nameOrText)
         {
-            var element = Find(nameOrText);
+            var element = Find(nameOrText, TakesTaps);
             if (element is IButtonController button && (element is Button || element is ImageButton))
             {
                 if (!((VisualElement)element).IsEnabled || ((VisualElement)element).InputTransparent)

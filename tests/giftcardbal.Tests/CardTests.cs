@@ -3,6 +3,7 @@ using giftcardbal.Controller;
 using giftcardbal.Model;
 using giftcardbal.PageView;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace giftcardbal.Tests
@@ -21,7 +22,9 @@ namespace giftcardbal.Tests
         /// </summary>
         public static void OpenCard(TestPhone phone, int row)
         {
-            phone.Run("menu 0", "row listView " + row);
+            phone.Run("menu 0");
+            phone.WaitFor(() => ((ITemplatedItemsView<Cell>)phone.Screen.Find("listView")).TemplatedItems.Count > row, "the card row");
+            phone.Run("row listView " + row);
             phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the card page");
             phone.CloseHelp();
         }
