@@ -1,4 +1,3 @@
-using lori.lib.mob.Controller;
 using Xamarin.Forms;
 
 namespace giftcardbal.Control

@@ -1,4 +1,3 @@
-using lori.lib.mob.Controller;
 using lori.lib.mob.Control;
 using System;
 using System.Collections.Generic;

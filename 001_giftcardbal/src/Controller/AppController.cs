@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using giftcardbal.Model;
 using giftcardbal.Resource;
-using lori.lib.mob.Controller;
 using lori.lib.mob.Model;
 
 namespace giftcardbal.Controller

@@ -1,8 +1,6 @@
 using lib;
 using lib.Http;
 using lib.Util;
-using lori.lib.mob.Controller;
-using lori.lib.mob.Model;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Threading;
 using giftcardbal.Model;
-using velrelor.lib.mob.Controller;
 using System.Linq;
 using velrelor.lib.mob.Model;
 using Newtonsoft.Json;

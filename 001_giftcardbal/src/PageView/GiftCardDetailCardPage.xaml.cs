@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using giftcardbal.Controller;
 using giftcardbal.Model;
 using giftcardbal.Resource;
-using lori.lib.mob.Control;
 using lori.lib.mob.Model;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -1,7 +1,6 @@
 using giftcardbal.Control;
 using giftcardbal.Resource;
 using giftcardbal.Util;
-using velrelor.lib.mob.Control;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

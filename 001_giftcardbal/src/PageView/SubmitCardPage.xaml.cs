@@ -1,9 +1,6 @@
 using giftcardbal.Util;
 using giftcardbal.Control;
 using giftcardbal.Controller;
-using lori.lib.mob;
-using lori.lib.mob.Control;
-using lori.lib.mob.Controller;
 using lori.lib.mob.Model;
 using Plugin.Media.Abstractions;
 using System;

@@ -1,5 +1,4 @@
 using velrelor.lib.mob.Controller;
-using velrelor.lib.mob.Model;
 using giftcardbal.Controller;
 using giftcardbal.Model;
 using giftcardbal.PageView;
