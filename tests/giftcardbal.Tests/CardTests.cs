@@ -81,6 +81,8 @@ namespace giftcardbal.Tests
                 phone.Run("tab 1", "type etCardNumber 222", "type etBalance 12.5", "tap icontick.png");
                 phone.WaitFor(() => phone.Cards().Single().CardNumber == "222", "the saved number");
                 Assert.Equal(12.5, phone.Cards().Single().Balance);
+                phone.Run("tap imgSpeaker");
+                Assert.Contains("SPEAK: 2 2 2", phone.Output);
 
                 phone.Run("tap Options", "answer Copy", "answer yes");
                 phone.WaitFor(() => phone.Cards().Count == 2, "the copy");
