@@ -155,23 +155,23 @@ namespace Android.Content.PM
     public class PackageManager
     {
         private static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+        private static readonly Lazy<XElement> manifest = new Lazy<XElement>(() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root);
 
         /// <summary>
-        /// Reads the version from the AndroidManifest.xml installed with the app.
+        /// The version from the AndroidManifest.xml installed with the app, read once.
         /// </summary>
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
             return new PackageInfo
             {
-                VersionName = (string)manifest.Attribute(android + "versionName"),
-                VersionCode = (int)manifest.Attribute(android + "versionCode")
+                VersionName = (string)manifest.Value.Attribute(android + "versionName"),
+                VersionCode = (int)manifest.Value.Attribute(android + "versionCode")
             };
         }
 
         public static string ManifestPackage
         {
-            get { return (string)XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root.Attribute("package"); }
+            get { return (string)manifest.Value.Attribute("package"); }
         }
     }
 }

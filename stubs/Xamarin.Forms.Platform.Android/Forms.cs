@@ -125,7 +125,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Runs one queued item: null when there was none, else whether it was real work.
+        /// Runs one queued item: null when there was none, else whether it was real work. Only real
+        /// work can change the pages, so animation ticks skip AfterWork.
         /// </summary>
         private bool? RunOne(TimeSpan wait)
         {
@@ -144,7 +145,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 SetSynchronizationContext(previous);
             }
-            AfterWork?.Invoke();
+            if (!item.Item3)
+            {
+                AfterWork?.Invoke();
+            }
             return !item.Item3;
         }
     }

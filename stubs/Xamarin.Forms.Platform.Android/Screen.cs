@@ -23,6 +23,11 @@ namespace Xamarin.Forms.Platform.Android
         private readonly Application application;
         private List<Page> shown = new List<Page>();
 
+        /// <summary>
+        /// The pages already made ready for the screen: enabled, named, web views rendered.
+        /// </summary>
+        private readonly System.Runtime.CompilerServices.ConditionalWeakTable<Page, object> prepared = new System.Runtime.CompilerServices.ConditionalWeakTable<Page, object>();
+
         public Screen(Application application)
         {
             this.application = application;
@@ -111,8 +116,9 @@ namespace Xamarin.Forms.Platform.Android
         public void Refresh()
         {
             var now = Pages();
-            foreach (var page in now.Concat(PopupNavigation.Instance.PopupStack))
+            foreach (var page in now.Concat(PopupNavigation.Instance.PopupStack).Where(p => !prepared.TryGetValue(p, out _)))
             {
+                prepared.Add(page, null);
                 page.IsPlatformEnabled = true;
                 NameElements(page);
                 foreach (var webView in Descendants(page).OfType<FormsWebView>().Where(w => w.Renderer == null))

@@ -60,10 +60,10 @@ namespace giftcardbal.Server
             this.folder = folder;
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, "users.json");
-            users = File.Exists(file)
+            var saved = File.Exists(file)
                 ? JsonConvert.DeserializeObject<Dictionary<string, StoredUser>>(File.ReadAllText(file))
-                : new Dictionary<string, StoredUser>(StringComparer.OrdinalIgnoreCase);
-            users = new Dictionary<string, StoredUser>(users, StringComparer.OrdinalIgnoreCase);
+                : new Dictionary<string, StoredUser>();
+            users = new Dictionary<string, StoredUser>(saved, StringComparer.OrdinalIgnoreCase);
         }
 
         public StoredUser Find(string email)
