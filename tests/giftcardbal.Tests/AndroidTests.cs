@@ -43,7 +43,7 @@ namespace giftcardbal.Tests
             using (var phone = TestPhone.OnCardList())
             {
                 phone.Run("menu Add card");
-                phone.CloseHelp();
+                phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
                 phone.Run("tap etSearch");
                 App.MobileApp.ClipBoardPaste("coffee", "CardNumber");
                 phone.WaitFor(() => ((Entry)phone.Screen.Find("etSearch")).Text == "coffee", "the pasted text");

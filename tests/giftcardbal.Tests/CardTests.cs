@@ -2,6 +2,7 @@ using System.Linq;
 using giftcardbal.Controller;
 using giftcardbal.Model;
 using giftcardbal.PageView;
+using lori.lib.mob.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -26,7 +27,7 @@ namespace giftcardbal.Tests
             phone.WaitFor(() => ((ITemplatedItemsView<Cell>)phone.Screen.Find("listView")).TemplatedItems.Count > row, "the card row");
             phone.Run("row listView " + row);
             phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the card page");
-            phone.CloseHelp();
+            phone.CloseHelp(App.CurrentCard.fk_GiftCardTypeId >= 100 ? AppSettingKey.Has_VisitedAppGiftCard : AppSettingKey.Has_VisitedAppGiftCardCustomise);
         }
 
         [Fact]
@@ -49,7 +50,9 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                phone.Run("menu Add card", "tap iconreturn.png", "pick pkRegion United States", "type etSearch coffee");
+                phone.Run("menu Add card");
+                phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+                phone.Run("pick pkRegion United States", "type etSearch coffee");
                 phone.Run("row listView 0", "answer yes");
                 phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the new card");
                 var card = phone.Cards().Single();
@@ -64,7 +67,9 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                phone.Run("menu Add card", "tap iconreturn.png", "pick pkRegion Australia", "type etSearch zzz");
+                phone.Run("menu Add card");
+                phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+                phone.Run("pick pkRegion Australia", "type etSearch zzz");
                 Assert.Contains("row 0: ", phone.Screen.Draw());
                 Assert.Contains("Other card", phone.Screen.Draw());
                 Assert.Contains("TOAST: Not found", phone.Output);
@@ -100,7 +105,9 @@ namespace giftcardbal.Tests
             {
                 phone.Await(phone.Db.database.ExecuteAsync("delete from RegionType where RegionTypeId = 102"));
                 phone.Await(phone.Db.database.ExecuteAsync("delete from GiftCardType where GiftCardTypeId = 103"));
-                phone.Run("menu Add card", "tap iconreturn.png", "tap btnRefresh", "answer yes");
+                phone.Run("menu Add card");
+                phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+                phone.Run("tap btnRefresh", "answer yes");
                 phone.WaitFor(() => phone.Output.Contains("TOAST: Completed"), "the refresh");
                 Assert.NotNull(phone.Await(phone.Db.database.FindAsync<RegionType>(102)));
                 Assert.Contains(GiftCardTypeController.GiftCardTypeList, t => t.GiftCardTypeId == 103);

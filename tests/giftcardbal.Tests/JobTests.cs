@@ -141,11 +141,11 @@ namespace giftcardbal.Tests
                 phone.Run("link https://cardlink.example/link/edit?id=" + card.GiftCardId);
                 phone.WaitFor(() => phone.Page<GiftCardDetailPage>() != null, "the linked card");
                 Assert.Equal("Linked", App.CurrentCard.CardName);
-                phone.CloseHelp();
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.Has_VisitedAppGiftCardCustomise);
 
                 phone.Run("link https://cardlink.example/link/add?id=102");
                 phone.WaitFor(() => phone.Page<GiftCardSearchPage>() != null, "the search page");
-                phone.CloseHelp();
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
                 Assert.Equal("Grocery Mart", ((Entry)phone.Screen.Find("etSearch")).Text);
             }
         }

@@ -21,7 +21,7 @@ namespace giftcardbal.Tests
                 CardTests.OpenCard(phone, 0);
                 phone.Run("tap btnBalanceOnline");
                 phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
-                phone.CloseHelp();
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
                 Assert.Contains("WEB: Internet https://balance.example/coffee/login", phone.Output);
 
                 phone.Run("js localCallback {\"Balance\":\"$12.34\",\"Expiry\":\"Expiry: 2027-01-31\"}");
@@ -56,9 +56,12 @@ namespace giftcardbal.Tests
             {
                 phone.Run("menu", "tap imgLogin", "tap Register");
                 phone.Run("type etRegEmail ann@example.com", "type etRegPassword secret", "type etRegPasswordCheck secret", "tap Register");
+                var message = (Xamarin.Forms.Label)phone.Popup<PopupLoginPage>().FindByName("lbMessageLogin");
+                phone.WaitFor(() => message.Text == "Completed", "the registration");
                 Assert.Equal("Completed", ((Xamarin.Forms.Label)phone.Screen.Find("lbMessageLogin")).Text);
 
                 phone.Run("type etLoginPassword wrong", "tap Login");
+                phone.WaitFor(() => message.Text != "", "the refusal");
                 Assert.Equal("Invalid email or password", ((Xamarin.Forms.Label)phone.Screen.Find("lbMessageLogin")).Text);
                 Assert.Null(phone.Setting().Account_UserEmail);
 

@@ -145,10 +145,15 @@ namespace giftcardbal.Tests
         }
 
         /// <summary>
-        /// Closes the help that a page shows on its first visit.
+        /// Closes the help that a page shows on its first visit; given the flag the page sets once
+        /// it has pushed the help, it waits for that first.
         /// </summary>
-        public void CloseHelp()
+        public void CloseHelp(lori.lib.mob.Model.AppSettingKey? shownFlag = null)
         {
+            if (shownFlag != null)
+            {
+                WaitFor(() => Await(Db.AppSetting_GetValue(shownFlag.Value)) == "true", "the first-visit help");
+            }
             if (Popup<PageView.PopupHelpPage>() != null)
             {
                 Run("tap iconreturn.png");
