@@ -425,17 +425,57 @@ namespace Android.Speech.Tts
         Add = 1
     }
 
+    public enum OperationResult
+    {
+        Error = -1,
+        Success = 0
+    }
+
     public class TextToSpeech
     {
-        public TextToSpeech(Android.Content.Context context, object listener)
+        private bool initialised;
+
+        public interface IOnInitListener
         {
+            void OnInit(OperationResult status);
         }
 
-        public int Speak(string text, QueueMode queueMode, Android.OS.Bundle parameters, string utteranceId)
+        /// <summary>
+        /// Starts the engine, which, as Android's, reports to the listener on the main thread once
+        /// it is ready.
+        /// </summary>
+        public TextToSpeech(Android.Content.Context context, IOnInitListener listener)
         {
-            Console.WriteLine("SPEAK: " + text);
-            return 0;
+            var mainThread = System.Threading.SynchronizationContext.Current ?? new System.Threading.SynchronizationContext();
+            System.Threading.Tasks.Task.Delay(50).ContinueWith(_ => mainThread.Post(state =>
+            {
+                initialised = true;
+                listener?.OnInit(OperationResult.Success);
+            }, null));
         }
+
+        /// <summary>
+        /// Speaks by printing; what is asked before the engine is ready is dropped.
+        /// </summary>
+        public OperationResult Speak(string text, QueueMode queueMode, Android.OS.Bundle parameters, string utteranceId)
+        {
+            if (!initialised)
+            {
+                return OperationResult.Error;
+            }
+            Console.WriteLine("SPEAK: " + text);
+            return OperationResult.Success;
+        }
+    }
+}
+
+namespace Java.Lang
+{
+    /// <summary>
+    /// The base of classes that Java calls back, such as listeners.
+    /// </summary>
+    public class Object
+    {
     }
 }
 

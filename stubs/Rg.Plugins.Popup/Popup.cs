@@ -17,6 +17,14 @@ namespace Rg.Plugins.Popup.Pages
             return true;
         }
 
+        /// <summary>
+        /// The back key closes the popup, unless the page handles the key itself.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
+
         public bool SendBackgroundClick()
         {
             var close = OnBackgroundClicked();

@@ -16,9 +16,12 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
+        /// <summary>
+        /// Internet, or none when the phone is started with GCB_OFFLINE=1.
+        /// </summary>
         public static NetworkAccess NetworkAccess
         {
-            get { return NetworkAccess.Internet; }
+            get { return Environment.GetEnvironmentVariable("GCB_OFFLINE") == "1" ? NetworkAccess.None : NetworkAccess.Internet; }
         }
     }
 

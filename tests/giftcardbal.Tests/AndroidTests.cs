@@ -18,7 +18,7 @@ namespace giftcardbal.Tests
             using (var phone = TestPhone.OnCardList())
             {
                 App.MobileApp.LongAlert("hello");
-                Assert.Contains("TOAST: hello", phone.Output);
+                phone.WaitForOutput("TOAST: hello");
                 Assert.Equal("1.3.0", App.MobileApp.GetVersion());
                 Assert.Equal(130, App.MobileApp.GetBuild());
 
@@ -30,10 +30,24 @@ namespace giftcardbal.Tests
                     new EmailAttachment(backup, "text/plain", true),
                     new EmailAttachment(photo, "image/jpeg", false)
                 });
-                phone.WaitFor(() => phone.Output.Contains("INTENT"), "the e-mail intent");
+                phone.WaitForOutput("INTENT");
                 var copy = Path.Combine(phone.DataFolder, "storage", "Download", "bk.dat");
                 Assert.True(File.Exists(copy));
                 Assert.Contains("android.intent.action.SEND_MULTIPLE type=message/rfc822 EMAIL=[me@example.com] SUBJECT=\"Subject\" TEXT=\"Body\" STREAM=[file://" + copy + ", file://" + photo + "]", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void TextToSpeechSpeaksOnceItsEngineIsReady()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                var speech = DependencyService.Get<velrelor.lib.mob.Model.ITextToSpeech>();
+                speech.Speak("1 2 3");
+                Assert.DoesNotContain("SPEAK", phone.Output);
+                phone.WaitForOutput("SPEAK: 1 2 3");
+                speech.Speak("4 5 6");
+                phone.WaitForOutput("SPEAK: 4 5 6");
             }
         }
 

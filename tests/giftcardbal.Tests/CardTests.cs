@@ -38,8 +38,9 @@ namespace giftcardbal.Tests
                 SaveCard(phone, 1, "Zeta");
                 SaveCard(phone, 100);
                 phone.Run("menu 0");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("Zeta"), "the card rows");
                 var rows = phone.Screen.Draw();
-                Assert.True(rows.IndexOf("Coffee House") >= 0 && rows.IndexOf("Coffee House") < rows.IndexOf("Zeta"), rows + phone.Cards().Count + " src " + ((System.Collections.IEnumerable)((ListView)phone.Screen.Find("listView")).ItemsSource)?.Cast<object>().Count());
+                Assert.True(rows.IndexOf("Coffee House") >= 0 && rows.IndexOf("Coffee House") < rows.IndexOf("Zeta"), rows);
                 OpenCard(phone, 1);
                 Assert.Equal("Zeta", App.CurrentCard.CardName);
             }
@@ -57,8 +58,8 @@ namespace giftcardbal.Tests
                 phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the new card");
                 var card = phone.Cards().Single();
                 Assert.Equal(100, card.fk_GiftCardTypeId);
-                Assert.Contains("TOAST: Card added", phone.Output);
-                Assert.Contains("AD: interstitial", phone.Output);
+                phone.WaitForOutput("TOAST: Card added");
+                phone.WaitForOutput("AD: interstitial");
             }
         }
 
@@ -72,7 +73,7 @@ namespace giftcardbal.Tests
                 phone.Run("pick pkRegion Australia", "type etSearch zzz");
                 Assert.Contains("row 0: ", phone.Screen.Draw());
                 Assert.Contains("Other card", phone.Screen.Draw());
-                Assert.Contains("TOAST: Not found", phone.Output);
+                phone.WaitForOutput("TOAST: Not found");
             }
         }
 
@@ -87,7 +88,7 @@ namespace giftcardbal.Tests
                 phone.WaitFor(() => phone.Cards().Single().CardNumber == "222", "the saved number");
                 Assert.Equal(12.5, phone.Cards().Single().Balance);
                 phone.Run("tap imgSpeaker");
-                Assert.Contains("SPEAK: 2 2 2", phone.Output);
+                phone.WaitForOutput("SPEAK: 2 2 2");
 
                 phone.Run("tap Options", "answer Copy", "answer yes");
                 phone.WaitFor(() => phone.Cards().Count == 2, "the copy");
@@ -108,10 +109,10 @@ namespace giftcardbal.Tests
                 phone.Run("menu Add card");
                 phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
                 phone.Run("tap btnRefresh", "answer yes");
-                phone.WaitFor(() => phone.Output.Contains("TOAST: Completed"), "the refresh");
+                phone.WaitForOutput("TOAST: Completed");
                 Assert.NotNull(phone.Await(phone.Db.database.FindAsync<RegionType>(102)));
                 Assert.Contains(GiftCardTypeController.GiftCardTypeList, t => t.GiftCardTypeId == 103);
-                Assert.Equal(3, ((Picker)phone.Screen.Find("pkRegion")).Items.Count);
+                phone.WaitFor(() => ((Picker)phone.Screen.Find("pkRegion")).Items.Count == 3, "the rebound regions");
             }
         }
     }

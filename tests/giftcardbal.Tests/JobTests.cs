@@ -67,7 +67,7 @@ namespace giftcardbal.Tests
                 phone.Run("tap btnZoomIn", "tap btnUp", "tap btnUp");
                 Assert.Equal(20, crop.ManualOffsetY);
                 phone.Run("tap icontick.png");
-                phone.WaitFor(() => phone.Output.Contains("TOAST: Saved"), "the saved crop");
+                phone.WaitForOutput("TOAST: Saved");
                 image = phone.Await(phone.Db.GiftCardImage_Get(phone.Cards().Single().fk_GiftCardImageId_PhotoFront));
                 using (var saved = SKBitmap.Decode(image.ImageBlob))
                 {
@@ -103,13 +103,28 @@ namespace giftcardbal.Tests
                 CardTests.SaveCard(phone, 100, null, "6280001234565678");
                 CardTests.OpenCard(phone, 0);
                 phone.Run("tap btnBalancePhone");
-                Assert.Contains("DIAL 1-800-555-0100", phone.Output);
+                phone.WaitForOutput("DIAL 1-800-555-0100");
 
                 phone.Run("tap btnBalanceSms", "answer Balance by SMS");
                 phone.WaitFor(() => phone.Popup<PopupQuerySmsPage>() != null, "the SMS page");
                 phone.Run("type Entry[1] 5678", "type Entry[2] 9999", "tap btnSendSMS");
-                Assert.Contains("SMS to 555010: BAL 5678 9999", phone.Output);
-                Assert.Equal("BAL 5678 9999", phone.Cards().Single().UserQuerySmsText);
+                phone.WaitForOutput("SMS to 555010: BAL 5678 9999");
+                phone.WaitFor(() => phone.Cards().Single().UserQuerySmsText == "BAL 5678 9999", "the saved SMS text");
+            }
+        }
+
+        [Fact]
+        public void J10_J12_OtherCardOwnBalancePageAndPhoneFromBalanceTab()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                CardTests.SaveCard(phone, 1, "Mine", "111");
+                CardTests.OpenCard(phone, 0);
+                phone.Run("tab 2", "type etUserCardBalanceOnlineUrl http://127.0.0.1:9/mine", "type etUserCardBalancePhone 555 0199", "tab 0", "tap icontick.png");
+                phone.Run("tap btnBalancePhone");
+                phone.WaitForOutput("DIAL 555 0199");
+                phone.Run("tap btnBalanceOnline");
+                phone.WaitForOutput("WEB: Internet http://127.0.0.1:9/mine");
             }
         }
 
@@ -118,17 +133,17 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                Assert.Contains(100, LocalNotificationsImplementation.Scheduled.Keys);
+                phone.WaitFor(() => LocalNotificationsImplementation.Scheduled.ContainsKey(100), "the general reminders");
                 var card = CardTests.SaveCard(phone, 1, "Mine");
                 CardTests.OpenCard(phone, 0);
                 phone.Run("tab 1", "switch Switch on", "date DatePicker 2030-01-01", "type Entry[6] 2", "tap icontick.png");
-                var id = card.GiftCardId * 10;
+                var id = card.GiftCardId * 10 + 5;
                 phone.WaitFor(() => LocalNotificationsImplementation.Scheduled.ContainsKey(id + 3), "the reminders");
                 Assert.Equal(new DateTime(2030, 1, 1), LocalNotificationsImplementation.Scheduled[id].NotifyTime);
                 Assert.Equal(DateTime.Today.AddDays(14), LocalNotificationsImplementation.Scheduled[id + 1].NotifyTime.Date);
 
                 phone.Run("switch Switch off", "tap icontick.png");
-                Assert.DoesNotContain(id, LocalNotificationsImplementation.Scheduled.Keys);
+                phone.WaitFor(() => !LocalNotificationsImplementation.Scheduled.ContainsKey(id), "the cancelled reminder");
             }
         }
 
@@ -146,7 +161,7 @@ namespace giftcardbal.Tests
                 phone.Run("link https://cardlink.example/link/add?id=102");
                 phone.WaitFor(() => phone.Page<GiftCardSearchPage>() != null, "the search page");
                 phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
-                Assert.Equal("Grocery Mart", ((Entry)phone.Screen.Find("etSearch")).Text);
+                phone.WaitFor(() => ((Entry)phone.Screen.Find("etSearch")).Text == "Grocery Mart", "the linked card type");
             }
         }
 
@@ -158,6 +173,7 @@ namespace giftcardbal.Tests
                 MakePhoto(phone.DataFolder);
                 phone.Run("menu Submit card", "tap imageFront", "answer Choose photo", "tap imageBack", "answer Choose photo");
                 phone.Run("type etMessage New card", "tap btnEmail");
+                phone.WaitForOutput("INTENT");
                 var intent = phone.Output.Substring(phone.Output.IndexOf("INTENT"));
                 Assert.Contains("SEND_MULTIPLE", intent);
                 Assert.Contains("New card", intent);
@@ -171,9 +187,9 @@ namespace giftcardbal.Tests
             using (var phone = TestPhone.OnCardList())
             {
                 phone.Run("tap btnInfo");
-                Assert.Contains("WEB: Internet http://127.0.0.1:9/en/help/AppHelp?mode=help", phone.Output);
+                phone.WaitForOutput("WEB: Internet http://127.0.0.1:9/en/help/AppHelp?mode=help");
                 phone.Run("tap btnLocal");
-                Assert.Contains("WEB: LocalFile Help/help/AppHelp_en.html", phone.Output);
+                phone.WaitForOutput("WEB: LocalFile Help/help/AppHelp_en.html");
                 Assert.Contains("User guide", phone.Await(App.MobileApp.LocalHtml_Load("Help/help/AppHelp_en.html")));
             }
         }
@@ -184,12 +200,12 @@ namespace giftcardbal.Tests
             using (var phone = TestPhone.OnCardList())
             {
                 phone.Run("tap btnShare");
-                Assert.Contains("SHARE Gift Card Balance", phone.Output);
+                phone.WaitForOutput("SHARE Gift Card Balance");
                 SocialController.Rate(phone.Page<GiftCardListPage>());
-                Assert.Contains("OPEN mailto:", phone.Output);
+                phone.WaitForOutput("OPEN mailto:");
                 phone.Run("tap https://giftcard-site.example", "tap lbPrivacy");
-                Assert.Contains("OPEN http://127.0.0.1:9\n", phone.Output);
-                Assert.Contains("OPEN http://127.0.0.1:9/privacy", phone.Output);
+                phone.WaitForOutput("OPEN http://127.0.0.1:9\n");
+                phone.WaitForOutput("OPEN http://127.0.0.1:9/privacy");
             }
         }
 
@@ -204,8 +220,7 @@ namespace giftcardbal.Tests
                 phone.WaitFor(() => phone.Cards().Count == 2, "the demo cards");
                 Assert.All(phone.Cards(), c => Assert.Equal("Demo card", c.Description));
                 phone.Run("tap Setup Video");
-                Assert.True(App.IsDemoMode);
-                Assert.NotNull(phone.Page<LoadingPage>());
+                phone.WaitFor(() => App.IsDemoMode && phone.Page<LoadingPage>() != null, "the loading page in demo mode");
                 Assert.True(AdvertController.IsAdFree());
             }
         }
@@ -224,11 +239,11 @@ namespace giftcardbal.Tests
                 {
                     CardTests.OpenCard(phone, 0);
                 }
-                Assert.Equal(before + 1, phone.Output.Split("AD: interstitial").Length);
+                phone.WaitFor(() => phone.Output.Split("AD: interstitial").Length == before + 1, "the interstitial");
 
                 AppController.DeviceSetting.Purchase_AdFree = true;
                 phone.Run("menu 0");
-                Assert.False(((View)((Image)phone.Page<GiftCardListPage>().FindByName("imgBanner")).Parent).IsVisible);
+                phone.WaitFor(() => !((View)((Image)phone.Page<GiftCardListPage>().FindByName("imgBanner")).Parent).IsVisible, "the hidden banner");
             }
         }
     }

@@ -31,8 +31,8 @@ namespace giftcardbal.Tests
                 }
                 phone.Await(GiftCardController.GiftCard_Delete(first));
                 var ids = LocalNotificationsImplementation.Scheduled.Keys;
-                Assert.DoesNotContain(ids, id => id >= first.GiftCardId * 10 && id <= first.GiftCardId * 10 + 3);
-                Assert.All(Enumerable.Range(second.GiftCardId * 10, 4), id => Assert.Contains(id, ids));
+                Assert.DoesNotContain(ids, id => id >= first.GiftCardId * 10 + 5 && id <= first.GiftCardId * 10 + 8);
+                Assert.All(Enumerable.Range(second.GiftCardId * 10 + 5, 4), id => Assert.Contains(id, ids));
             }
         }
 
@@ -77,13 +77,146 @@ namespace giftcardbal.Tests
                 Assert.True(AdvertController.IsAdFree());
 
                 phone.Run("menu Settings");
+                phone.WaitFor(() => ((Picker)phone.Screen.Find("pkLanguage")).SelectedItem != null, "the saved language");
                 var language = (System.Globalization.CultureInfo)((Picker)phone.Screen.Find("pkLanguage")).SelectedItem;
                 Assert.Equal("de", language.Name);
                 phone.Run("type Editor test", "tap icontick.png");
+                phone.WaitFor(() => phone.Await(phone.Db.AppSetting_GetValue(lori.lib.mob.Model.AppSettingKey.TestMode)) == "true", "the test mode setting");
                 phone.Restart();
                 Assert.True(App.IsTestMode);
                 phone.Run("menu Test");
-                Assert.NotNull(phone.Page<TestPage>());
+                phone.WaitFor(() => phone.Page<TestPage>() != null, "the test page");
+            }
+        }
+
+        [Fact]
+        public void SignInWithNoServer_ShowsTheFailure()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.Run("menu", "tap imgLogin", "type etLoginEmail ann@example.com", "type etLoginPassword secret", "tap Login");
+                var message = (Label)phone.Popup<PopupLoginPage>().FindByName("lbMessageLogin");
+                phone.WaitFor(() => message.Text != "" || phone.Output.Contains("TOAST: Completed"), "the login reply");
+                Assert.Null(phone.Setting().Account_UserEmail);
+                Assert.NotEqual("Completed", message.Text);
+
+                phone.Run("tap Register", "type etRegEmail ann@example.com", "type etRegPassword secret", "type etRegPasswordCheck secret", "tap Register");
+                phone.WaitFor(() => ((Label)phone.Popup<PopupLoginPage>().FindByName("lbMessageReg")).Text != "" || message.Text == "Completed", "the register reply");
+                Assert.NotEqual("Completed", message.Text);
+            }
+        }
+
+        [Fact]
+        public void SearchRowPickedAgainAfterNo_AddedWithoutAdWhenAdFree()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                AppController.DeviceSetting.Purchase_AdFree = true;
+                phone.Run("menu Add card");
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+                phone.Run("pick pkRegion United States", "type etSearch coffee", "row listView 0", "answer no", "row listView 0", "answer yes");
+                phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the new card");
+                Assert.DoesNotContain("AD: interstitial", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void AddLinkForAnotherRegion_FindsItsCard()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                AppController.DeviceSetting.Setting_RegionPrimary = 100;
+                phone.Run("link https://cardlink.example/link/add?id=102");
+                phone.WaitFor(() => phone.Page<GiftCardSearchPage>() != null, "the search page");
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
+                Assert.Contains("row 0: flag101.png | Grocery Mart", phone.Screen.Draw());
+                Assert.DoesNotContain("Not found", phone.Output);
+            }
+        }
+
+        [Fact]
+        public void PhotoRotationWraps_MovesStillApply()
+        {
+            using (var phone = TestPhone.Start())
+            {
+                var crop = new Control.ImageCropView { WidthRequest = 300, HeightRequest = 300 };
+                for (var i = 0; i < 4; i++)
+                {
+                    ImageController.btnRotateLeft_Clicked(crop);
+                }
+                crop.ManualZoom = 2;
+                ImageController.btnUp_Clicked(crop);
+                Assert.Equal(10, crop.ManualOffsetY);
+                ImageController.btnRotateRight_Clicked(crop);
+                Assert.Equal(270, crop.Rotation);
+            }
+        }
+
+        [Fact]
+        public void TraditionalChinesePhoneGetsTraditionalHelp()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                Resource.AppResources.Culture = new System.Globalization.CultureInfo("zh-TW");
+                phone.Run("tap btnInfo");
+                phone.WaitFor(() => phone.Popup<PopupHelpPage>() != null, "the help");
+                Assert.Equal("zh-tw", ((Button)phone.Popup<PopupHelpPage>().FindByName("btnLocal")).Text);
+            }
+        }
+
+        [Fact]
+        public void SaveOnReopenedCardSurvivesOnlineIcon()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                CardTests.SaveCard(phone, 100, null, "628");
+                CardTests.OpenCard(phone, 0);
+                CardTests.OpenCard(phone, 0);
+                phone.Run("tab 1", "type etBalance 42", "tap icontick.png");
+                phone.WaitFor(() => phone.Cards().Single().Balance == 42, "the saved balance");
+                phone.Run("tap btnBalanceOnline");
+                phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
+                Assert.Equal(42, phone.Cards().Single().Balance);
+            }
+        }
+
+        [Fact]
+        public void BalanceTabRefreshShowsTheSyncedType()
+        {
+            using (var phone = TestPhone.OnCardList(server: true))
+            {
+                CardTests.SaveCard(phone, 100, null, "628");
+                phone.Await(phone.Db.database.ExecuteAsync("update GiftCardType set GiftCardTypeName = ? where GiftCardTypeId = 100", "Old name"));
+                CardTests.OpenCard(phone, 0);
+                Assert.Equal("Old name", ((Label)phone.Screen.Find("lbCardName")).Text);
+                phone.Run("tab 2", "tap btnBalanceSync");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("Label #lbCardName \"Coffee House\""), "the synced type");
+            }
+        }
+
+        [Fact]
+        public void MissingQuerySettingShowsQueryError()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.Await(phone.Db.database.ExecuteAsync("delete from GiftCardTypeQuery"));
+                CardTests.SaveCard(phone, 100, null, "628");
+                CardTests.OpenCard(phone, 0);
+                phone.Run("tap btnBalanceOnline");
+                phone.WaitForOutput("TOAST: Balance check is not available");
+                Assert.Null(phone.Page<GiftCardQueryPage>());
+            }
+        }
+
+        [Fact]
+        public void CardTenRemindersLeaveTheGeneralOnes()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.WaitFor(() => LocalNotificationsImplementation.Scheduled.ContainsKey(120), "the general reminders");
+                NotificationController.CardReminder(new GiftCard { GiftCardId = 10 });
+                NotificationController.CardReminder(new GiftCard { GiftCardId = 12 });
+                Assert.All(new[] { 100, 110, 120 }, id => Assert.Contains(id, LocalNotificationsImplementation.Scheduled.Keys));
             }
         }
     }

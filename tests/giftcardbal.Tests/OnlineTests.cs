@@ -22,12 +22,12 @@ namespace giftcardbal.Tests
                 phone.Run("tap btnBalanceOnline");
                 phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
                 phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
-                Assert.Contains("WEB: Internet https://balance.example/coffee/login", phone.Output);
+                phone.WaitForOutput("WEB: Internet https://balance.example/coffee/login");
 
                 phone.Run("js localCallback {\"Balance\":\"$12.34\",\"Expiry\":\"Expiry: 2027-01-31\"}");
                 phone.WaitFor(() => phone.Cards().Single().Balance == 12.34, "the saved balance");
                 Assert.Equal("2027-01-31", phone.Cards().Single().ExpiryDate);
-                Assert.Contains("TOAST: Balance: 12.34", phone.Output);
+                phone.WaitForOutput("TOAST: Balance: 12.34");
             }
         }
 

@@ -34,8 +34,8 @@ namespace giftcardbal.Tests
                 phone.WaitFor(() => phone.Setting().Purchase_AdFree, "ad free");
                 Assert.Equal(0, phone.Setting().Purchase_GCB_Coin);
                 phone.Run("switch swBackup on", "answer yes");
+                phone.WaitForOutput("TOAST: Not enough coins");
                 Assert.False(phone.Setting().Purchase_Backup);
-                Assert.Contains("TOAST: Not enough coins", phone.Output);
             }
         }
 
@@ -56,11 +56,11 @@ namespace giftcardbal.Tests
                 phone.Restart();
                 Assert.Null(phone.Page<AppMasterPage>());
                 phone.Run("tap btnPasscode");
-                Assert.Contains("TOAST: Enter your passcode", phone.Output);
+                phone.WaitForOutput("TOAST: Enter your passcode");
                 phone.Run("type etPasscode 1111", "tap btnPasscode");
-                Assert.Contains("TOAST: Wrong passcode", phone.Output);
+                phone.WaitForOutput("TOAST: Wrong passcode");
                 phone.Run("type etPasscode 2468", "tap btnPasscode");
-                Assert.NotNull(phone.Page<AppMasterPage>());
+                phone.WaitFor(() => phone.Page<AppMasterPage>() != null, "the unlocked app");
                 Assert.Equal("6280 1234", phone.Cards().Count == 1 ? phone.Await(GiftCardController.GiftCard_GetList(false)).Single().CardNumber : null);
             }
         }

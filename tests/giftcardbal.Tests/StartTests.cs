@@ -14,9 +14,8 @@ namespace giftcardbal.Tests
             {
                 Assert.NotNull(phone.Page<WelcomePage>());
                 phone.Run("tap btnNext", "tap btnNext", "tap btnStart");
-                Assert.NotNull(phone.Page<AppMasterPage>());
-                Assert.NotNull(phone.Page<GiftCardListPage>());
-                Assert.True(phone.Await(phone.Db.DeviceSetting_Get()).Tutorial_AppWelcome);
+                phone.WaitFor(() => phone.Page<GiftCardListPage>() != null, "the card list");
+                phone.WaitFor(() => phone.Await(phone.Db.DeviceSetting_Get()).Tutorial_AppWelcome == true, "the saved tour");
 
                 phone.Restart();
                 Assert.Null(phone.Page<WelcomePage>());
@@ -32,10 +31,10 @@ namespace giftcardbal.Tests
             {
                 phone.Run("menu 3");
                 var shell = phone.Page<AppMasterPage>();
-                Assert.IsType<SettingPage>(((NavigationPage)shell.Detail).CurrentPage);
+                phone.WaitFor(() => ((NavigationPage)shell.Detail).CurrentPage is SettingPage, "the settings page");
                 Assert.False(shell.IsPresented);
                 phone.Run("menu Add card");
-                Assert.IsType<GiftCardSearchPage>(((NavigationPage)shell.Detail).CurrentPage);
+                phone.WaitFor(() => ((NavigationPage)shell.Detail).CurrentPage is GiftCardSearchPage, "the search page");
             }
         }
     }

@@ -174,6 +174,14 @@ namespace giftcardbal.Tests
         }
 
         /// <summary>
+        /// Waits until the phone has printed the text.
+        /// </summary>
+        public void WaitForOutput(string text)
+        {
+            WaitFor(() => Output.Contains(text), "\"" + text + "\"");
+        }
+
+        /// <summary>
         /// A fresh phone past the welcome tour, on the card list.
         /// </summary>
         public static TestPhone OnCardList(bool server = false)

@@ -22,7 +22,7 @@ namespace giftcardbal.Controller
             {
                 return "Error";
             }
-            return http.Payload;
+            return http.Success ? http.Payload : http.ErrorMessage;
         }
 
         public static async Task<string> UserRegister(string email, string psw, string deviceId)
@@ -34,7 +34,7 @@ namespace giftcardbal.Controller
             {
                 return "Error";
             }
-            return http.Payload;
+            return http.Success ? http.Payload : http.ErrorMessage;
         }
 
         public static async Task<bool> UserDataMerge()

@@ -102,9 +102,9 @@ namespace giftcardbal.Controller
             try
             {
 
-                // Each card owns the four reminder ids CardReminder gives it (GiftCardId*10 to
-                // GiftCardId*10+3).
-                int eventId1 = item.GiftCardId * 10;
+                // Each card owns the four reminder ids CardReminder gives it (GiftCardId*10+5 to
+                // GiftCardId*10+8).
+                int eventId1 = item.GiftCardId * 10 + 5;
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1);
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+1);
                 Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+2);

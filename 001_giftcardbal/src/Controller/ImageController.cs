@@ -11,10 +11,8 @@ namespace giftcardbal.Controller
     {
         public static void btnRotateLeft_Clicked(ImageCropView img)
         {
-            // Rotation keeps growing without being wrapped into a range. After more than three
-            // turns the value goes past 270, for example 360, and the move handlers then match no
-            // branch.
-            double r = img.Rotation + 90;
+            // Rotation stays within 0 to 270, the quarter turns the move handlers know.
+            double r = (img.Rotation + 90) % 360;
             img.Rotation = r;
             img.ImageRotation = (int)r;
 
@@ -27,7 +25,7 @@ namespace giftcardbal.Controller
 
         public static void btnRotateRight_Clicked(ImageCropView img)
         {
-            double r = img.Rotation - 90;
+            double r = (img.Rotation + 270) % 360;
             img.Rotation = r;
             img.ImageRotation = (int)r;
 

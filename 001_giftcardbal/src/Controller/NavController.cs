@@ -42,9 +42,7 @@ namespace giftcardbal.Controller
                 giftCardQuery = await GiftCardTypeController.GiftCardTypeQuery_Get(gc.GiftCardType.fk_GiftCardTypeQueryId);
                 ExceptionController.AzureCrash("GoToQueryPageAsync", "GiftCardTypeId", gc.fk_GiftCardTypeId.ToString());
             }
-            // GiftCardTypeQuery_Get never returns null, so this check cannot fail. If QuerySetting
-            // is still null after the retry, the next lines throw.
-            if (giftCardQuery == null)
+            if (giftCardQuery == null || giftCardQuery.QuerySetting == null)
             {
                 App.MobileApp.ShortAlert(AppResources.GiftCardDetailEditPage_QueryError);
                 return false;

@@ -84,10 +84,9 @@ namespace giftcardbal.Controller
 
         public static void CardReminder(GiftCard card)
         {
-            // Each card uses ids from GiftCardId*10 to *10+3. Card 12, for example, uses 120 to
-            // 123. Card 10 would use 100 to 103, and card 12's base id 120 is the same as the
-            // third general reminder's id, so these ids can collide with the fixed ones.
-            int mulId = card.GiftCardId * 10;
+            // Each card uses ids from GiftCardId*10+5 to *10+8. Card 12, for example, uses 125 to
+            // 128. They never end in 0, as the general reminders' 100, 110 and 120 do.
+            int mulId = card.GiftCardId * 10 + 5;
             if (card.ReminderActive)
             {
                 var title = AppResources.Notification_ReminderGiftCardTitle;

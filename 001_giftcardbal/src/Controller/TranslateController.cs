@@ -10,7 +10,7 @@ namespace giftcardbal.Controller
 {
     public class TranslateController
     {
-        public static List<string> WebsiteLanguageList = new List<string> { "en", "zh", "zh-tw", "de", "fr", "pt", "hi", "da", "es", "it", "nl", "no", "pl", "sv" };
+        public static List<string> WebsiteLanguageList = new List<string> { "en", "zh-tw", "zh", "de", "fr", "pt", "hi", "da", "es", "it", "nl", "no", "pl", "sv" };
 
         /// <summary>
         /// Saves and applies the language only when it differs from the stored one, or always in

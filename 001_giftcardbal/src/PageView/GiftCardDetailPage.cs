@@ -29,10 +29,10 @@ namespace giftcardbal.PageView {
             editPage.AppearingCount = AppearingCount;
             balancePage.AppearingCount = AppearingCount;
             GiftCardEditViewModel viewModel = App.GiftCardEditViewModel;
-            // The view model is reused only while it belongs to the current card. Opening a
-            // different card, or having none yet, builds a new one and stores it in App. This
-            // keeps edits from one card from showing on another.
-            if (viewModel == null || viewModel.GiftCard.GiftCardId != App.CurrentCard.GiftCardId) {
+            // The view model is reused only while it belongs to the current card object. Opening a
+            // card again from the list, a different card, or having none yet, builds a new one and
+            // stores it in App. This keeps edits from one card from showing on another.
+            if (viewModel == null || viewModel.GiftCard != App.CurrentCard) {
                 viewModel = new GiftCardEditViewModel(App.CurrentCard);
                 App.GiftCardEditViewModel = viewModel;
             }

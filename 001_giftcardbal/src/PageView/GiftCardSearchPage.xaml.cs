@@ -88,8 +88,8 @@ namespace giftcardbal.PageView
         {
             pkRegion.ItemsSource = Controller.GiftCardTypeController.RegionTypeList.FindAll(r => r.IsActive == true).OrderBy(r => r.RegionTypeName).ToList();
 
-            // Display the region in setting into first item in Region list.
-            if (Controller.AppController.DeviceSetting.Setting_RegionPrimary > 1)
+            // Display the region in setting into first item in Region list, unless one is passed in.
+            if (Controller.AppController.DeviceSetting.Setting_RegionPrimary > 1 && RegionTypeIdInit == 0)
             {
                 // A value of 1 or less leaves the picker unselected. Setting SelectedItem raises
                 // SelectedIndexChanged, which runs a search and saves the region again.
@@ -99,8 +99,8 @@ namespace giftcardbal.PageView
             // Driven from gift card detail.
             if (RegionTypeIdInit != 0)
             {
-                // This runs after the saved region, so a region passed in overrides it. Through
-                // the picker handler, it also becomes the saved primary region.
+                // A region passed in takes the saved region's place. Through the picker handler,
+                // it also becomes the saved primary region.
                 pkRegion.SelectedItem = Controller.GiftCardTypeController.RegionTypeList.Find(r => r.RegionTypeId == RegionTypeIdInit);
             }
         }
@@ -263,6 +263,12 @@ namespace giftcardbal.PageView
         // User select a gift card.
         private void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            // The selection is cleared, so the same row can be picked again.
+            if (e.SelectedItem == null)
+            {
+                return;
+            }
+            listView.SelectedItem = null;
             // The confirmation dialog is awaited on the main thread. Nothing is saved unless the
             // user answers yes.
             Device.BeginInvokeOnMainThread(async () =>
@@ -293,7 +299,10 @@ namespace giftcardbal.PageView
                     pageCardDetail.isNewItem = true;
 
                     // Display advertisement when gift card detail view.
-                    DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().ShowAd();
+                    if (!Controller.AdvertController.IsAdFree())
+                    {
+                        DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().ShowAd();
+                    }
 
                     // Only display one more time when desktop. App will be closed once user navigate back from card detail page.
                     if (Device.RuntimePlatform == Device.UWP)

@@ -758,6 +758,7 @@ namespace giftcardbal.ViewModel
                 var done = await AppController.SyncCardSetting(Application.Current.MainPage, card);
                 if (done)
                 {
+                    App.GiftCardEditViewModel = null;
                     GiftCardDetailPage cardDetailPage = new GiftCardDetailPage();
                     // On a successful sync the current page is replaced by a fresh detail page.
                     await NavController.NavWithoutCurrentPage(((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation, cardDetailPage);
