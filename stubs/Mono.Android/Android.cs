@@ -286,7 +286,20 @@ namespace Android.App
             get { return Application.Context; }
         }
 
+        /// <summary>
+        /// The activity in front, which another window, such as an ad, can cover.
+        /// </summary>
+        public static Activity Current { get; private set; }
+
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnResume()
         {
         }
 
@@ -295,7 +308,22 @@ namespace Android.App
         /// </summary>
         public void PerformCreate(Android.OS.Bundle savedInstanceState)
         {
+            Current = this;
+            Android.Gms.Ads.InterstitialAd.Shown = null;
             OnCreate(savedInstanceState);
+        }
+
+        /// <summary>
+        /// What Android does when another window covers the activity, and when it leaves.
+        /// </summary>
+        public void PerformPause()
+        {
+            OnPause();
+        }
+
+        public void PerformResume()
+        {
+            OnResume();
         }
     }
 
@@ -534,10 +562,16 @@ namespace Android.Gms.Ads
     }
 
     /// <summary>
-    /// An interstitial that loads at once; showing it prints it, and the user closes it.
+    /// An interstitial that loads at once; showing it covers the app until the user closes it with
+    /// the back key.
     /// </summary>
     public class InterstitialAd
     {
+        /// <summary>
+        /// The interstitial on the screen, if one is.
+        /// </summary>
+        public static InterstitialAd Shown { get; internal set; }
+
         public InterstitialAd(Android.Content.Context context)
         {
         }
@@ -559,8 +593,27 @@ namespace Android.Gms.Ads
                 return;
             }
             IsLoaded = false;
-            Console.WriteLine("AD: interstitial");
-            AdListener?.OnAdClosed();
+            Shown = this;
+            Console.WriteLine("AD: interstitial opened");
+            Android.App.Activity.Current?.PerformPause();
+        }
+
+        /// <summary>
+        /// The back key on the interstitial on the screen: it closes and the app comes back; false
+        /// when none is shown.
+        /// </summary>
+        public static bool CloseShown()
+        {
+            var ad = Shown;
+            if (ad == null)
+            {
+                return false;
+            }
+            Shown = null;
+            Console.WriteLine("AD: interstitial closed");
+            Android.App.Activity.Current?.PerformResume();
+            ad.AdListener?.OnAdClosed();
+            return true;
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Xamarin.Forms.Platform.Android
     /// </summary>
     public class UiThread : SynchronizationContext
     {
-        private readonly BlockingCollection<Tuple<SendOrPostCallback, object, bool>> queue = new BlockingCollection<Tuple<SendOrPostCallback, object, bool>>();
+        private readonly BlockingCollection<Tuple<SendOrPostCallback, object, bool, bool>> queue = new BlockingCollection<Tuple<SendOrPostCallback, object, bool, bool>>();
         private Thread thread;
 
         public static UiThread Current { get; private set; }
@@ -65,12 +65,17 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            queue.Add(Tuple.Create(d, state, false));
+            queue.Add(Tuple.Create(d, state, false, true));
         }
 
-        public void PostTick(Action action)
+        /// <summary>
+        /// Work that comes with the clock, such as animation ticks or a web page's timers: it does
+        /// not keep the phone from being quiet, and the screen is brought up to date after it only
+        /// when refresh is set.
+        /// </summary>
+        public void PostTick(Action action, bool refresh = false)
         {
-            queue.Add(Tuple.Create<SendOrPostCallback, object, bool>(_ => action(), null, true));
+            queue.Add(Tuple.Create<SendOrPostCallback, object, bool, bool>(_ => action(), null, true, refresh));
         }
 
         public override void Send(SendOrPostCallback d, object state)
@@ -130,7 +135,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         private bool? RunOne(TimeSpan wait)
         {
-            Tuple<SendOrPostCallback, object, bool> item;
+            Tuple<SendOrPostCallback, object, bool, bool> item;
             if (!queue.TryTake(out item, wait))
             {
                 return null;
@@ -145,7 +150,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 SetSynchronizationContext(previous);
             }
-            if (!item.Item3)
+            if (item.Item4)
             {
                 AfterWork?.Invoke();
             }
@@ -337,6 +342,20 @@ namespace Xamarin.Forms.Platform.Android
             Screen = new Screen(application);
             application.SendStart();
             Screen.Refresh();
+        }
+
+        /// <summary>
+        /// AppCompat sends Disappearing when another window covers the activity, and Appearing
+        /// when it comes back.
+        /// </summary>
+        protected override void OnPause()
+        {
+            Screen?.Pause();
+        }
+
+        protected override void OnResume()
+        {
+            Screen?.Resume();
         }
     }
 }

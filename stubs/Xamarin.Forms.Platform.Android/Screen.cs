@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using SkiaSharp;
 using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Forms.Internals;
 
@@ -14,14 +11,15 @@ namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
     /// What the Android renderers did for the app's pages: it sends Appearing and Disappearing as
-    /// pages come and go, answers dialogs when told, renders web views plainly, and draws the
-    /// screen as text.
+    /// pages come and go, answers dialogs when told, renders web views, and draws the screen as
+    /// text.
     /// </summary>
     public class Screen
     {
         private static readonly object subscriber = new object();
         private readonly Application application;
         private List<Page> shown = new List<Page>();
+        private bool paused;
 
         /// <summary>
         /// The pages already made ready for the screen: enabled, named, web views rendered.
@@ -126,6 +124,10 @@ namespace Xamarin.Forms.Platform.Android
                     webView.Renderer = new WebViewRenderer(webView);
                 }
             }
+            if (paused)
+            {
+                return;
+            }
             var gone = shown.Where(p => !now.Contains(p)).Reverse().ToList();
             var added = now.Where(p => !shown.Contains(p)).ToList();
             shown = now;
@@ -137,6 +139,38 @@ namespace Xamarin.Forms.Platform.Android
             {
                 page.SendAppearing();
             }
+        }
+
+        /// <summary>
+        /// Another window covers the app: the pages on the screen disappear until it resumes.
+        /// </summary>
+        public void Pause()
+        {
+            paused = true;
+            foreach (var page in shown.AsEnumerable().Reverse())
+            {
+                page.SendDisappearing();
+            }
+        }
+
+        public void Resume()
+        {
+            paused = false;
+            shown = Pages();
+            foreach (var page in shown)
+            {
+                page.SendAppearing();
+            }
+        }
+
+        /// <summary>
+        /// The page in the web view on the screen, in the top popup first.
+        /// </summary>
+        public WebViewRenderer WebPage()
+        {
+            var pages = PopupNavigation.Instance.PopupStack.Cast<Page>().Reverse().Concat(Pages().AsEnumerable().Reverse());
+            return pages.SelectMany(Descendants).OfType<FormsWebView>().Select(w => w.Renderer).OfType<WebViewRenderer>().FirstOrDefault()
+                ?? throw new InvalidOperationException("No web page is open");
         }
 
         /// <summary>
@@ -366,11 +400,15 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The hardware back key: closes the top popup or modal page, else goes back in the
-        /// navigation; false when it would leave the app.
+        /// The hardware back key: closes the interstitial ad or the top popup or modal page, else
+        /// goes back in the navigation; false when it would leave the app.
         /// </summary>
         public bool Back()
         {
+            if (global::Android.Gms.Ads.InterstitialAd.CloseShown())
+            {
+                return true;
+            }
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {
@@ -409,6 +447,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 text.AppendLine("== dialog open (answer it)");
             }
+            if (global::Android.Gms.Ads.InterstitialAd.Shown != null)
+            {
+                text.AppendLine("== interstitial ad in front (back closes it)");
+            }
             return text.ToString();
         }
 
@@ -422,6 +464,11 @@ namespace Xamarin.Forms.Platform.Android
             if (line != null)
             {
                 text.Append(new string(' ', depth * 2)).AppendLine(line);
+                if (element is FormsWebView web && web.Renderer is WebViewRenderer page)
+                {
+                    page.Lines().ForEach(l => text.Append(new string(' ', depth * 2 + 2)).AppendLine(l));
+                    return;
+                }
                 if (element is ListView list)
                 {
                     var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -510,7 +557,7 @@ namespace Xamarin.Forms.Platform.Android
                 case DatePicker date: detail = " " + date.Date.ToString("yyyy-MM-dd"); break;
                 case ProgressBar progress: detail = " " + (int)(progress.Progress * 100) + "%"; break;
                 case ListView list: detail = ""; break;
-                case FormsWebView web: detail = " " + web.Source; break;
+                case FormsWebView web: detail = " " + ((web.Renderer as WebViewRenderer)?.Document?.Url ?? web.Source); break;
                 default:
                     if (name.Length == 0)
                     {
@@ -520,62 +567,6 @@ namespace Xamarin.Forms.Platform.Android
                     break;
             }
             return element.GetType().Name + name + detail + disabled;
-        }
-
-        /// <summary>
-        /// The web view with no script engine: each page loads at once, scripts give null and the
-        /// screenshot is a blank picture.
-        /// </summary>
-        private class WebViewRenderer : IFormsWebViewRenderer
-        {
-            private readonly FormsWebView view;
-
-            public WebViewRenderer(FormsWebView view)
-            {
-                this.view = view;
-                view.PropertyChanged += (sender, e) =>
-                {
-                    if (e.PropertyName == FormsWebView.SourceProperty.PropertyName)
-                    {
-                        Navigate();
-                    }
-                };
-                if (!string.IsNullOrEmpty(view.Source))
-                {
-                    Navigate();
-                }
-            }
-
-            private void Navigate()
-            {
-                var source = view.Source;
-                UiThread.Current.Post(_ =>
-                {
-                    Console.WriteLine("WEB: " + view.ContentType + " " + source);
-                    if (!view.HandleNavigationStartRequest(source).Cancel)
-                    {
-                        view.HandleNavigationCompleted(source);
-                    }
-                }, null);
-            }
-
-            public Task<string> InjectJavascriptAsync(string js)
-            {
-                return Task.FromResult<string>(null);
-            }
-
-            public Task<byte[]> ScreenshotAsync(string arg)
-            {
-                using (var bitmap = new SKBitmap(360, 640))
-                {
-                    bitmap.Erase(SKColors.White);
-                    using (var image = SKImage.FromBitmap(bitmap))
-                    using (var jpeg = image.Encode(SKEncodedImageFormat.Jpeg, 80))
-                    {
-                        return Task.FromResult(jpeg.ToArray());
-                    }
-                }
-            }
         }
     }
 }

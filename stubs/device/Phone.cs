@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using giftcardbal.Controller;
 using giftcardbal.Droid;
-using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -16,7 +15,7 @@ namespace giftcardbal.Phone
     {
         public const string Commands = "screen, tap <name or text>, type <name> <text>, pick <name> <index or text>, switch <name> on|off, "
             + "date <name> <yyyy-MM-dd>, row <name> <index>, menu [index or title], tab <index or title>, back, answer <yes|no|button|text>, "
-            + "link <uri>, js <callback> <text>, wait <ms>, quit";
+            + "link <uri>, webfocus <selector>, webtype <selector> <text>, webtap <selector>, wait <ms>, quit";
 
         private Phone(MainActivity activity)
         {
@@ -31,11 +30,13 @@ namespace giftcardbal.Phone
         }
 
         /// <summary>
-        /// Points the app at the server of GCB_API_URL and starts it as Android does.
+        /// Points the app at the server of GCB_API_URL, and the web view's sites under .example at
+        /// GCB_SITES_URL (the same server when unset), and starts the app as Android does.
         /// </summary>
         public static Phone Start()
         {
             AppController.app_apiurl = Environment.GetEnvironmentVariable("GCB_API_URL") ?? "http://127.0.0.1:8888";
+            WebViewRenderer.SitesUrl = Environment.GetEnvironmentVariable("GCB_SITES_URL") ?? AppController.app_apiurl;
             var activity = new MainActivity();
             activity.PerformCreate(null);
             var phone = new Phone(activity);
@@ -107,12 +108,14 @@ namespace giftcardbal.Phone
                 case "link":
                     Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
                     break;
-                case "js":
-                    var webView = Screen.Elements().OfType<FormsWebView>().FirstOrDefault() ?? throw new InvalidOperationException("No web page is open");
-                    if (!webView.HandleScriptReceived(args[0], last))
-                    {
-                        throw new InvalidOperationException("The page has no callback " + args[0]);
-                    }
+                case "webfocus":
+                    Screen.WebPage().Focus(rest);
+                    break;
+                case "webtype":
+                    Screen.WebPage().Type(args[0], last);
+                    break;
+                case "webtap":
+                    Screen.WebPage().Tap(rest);
                     break;
                 case "wait":
                     UiThread.Current.PumpUntil(() => false, TimeSpan.FromMilliseconds(int.Parse(rest)));

@@ -1,6 +1,7 @@
 // Stand-in for the app's own backend (the API at AppController.app_apiurl): the catalogue comes from
 // data.json, users, purchases and logs are kept in a store folder. Sign-in is a plain stand-in: it
-// keeps what it is sent and never grants coins or purchases.
+// keeps what it is sent and never grants coins or purchases. It also answers for the card types'
+// balance sites (host balance.example), which check the card accounts of data.json.
 // Start: dotnet run --project stubs/server --urls http://127.0.0.1:8888
 // Seed database: dotnet run --project stubs/server -- --seed 001_giftcardbal/src/Resource/GcbSQLite.db3
 using giftcardbal.Controller;
@@ -17,10 +18,20 @@ namespace giftcardbal.Server
         public List<GiftCardType> GiftCardTypes { get; set; }
         public List<GiftCardTypeQuery> GiftCardTypeQueries { get; set; }
         public Dictionary<string, string> CardLinks { get; set; }
+        public List<CardAccount> CardAccounts { get; set; }
 
         public static CatalogueData Load()
         {
             return JsonConvert.DeserializeObject<CatalogueData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+        }
+
+        /// <summary>
+        /// The account of the card of that type with that number and PIN, spaces and dashes aside.
+        /// </summary>
+        public CardAccount Account(int typeId, string number, string pin)
+        {
+            Func<string, string> plain = value => new string((value ?? "").Where(char.IsLetterOrDigit).ToArray());
+            return CardAccounts.FirstOrDefault(a => a.GiftCardTypeId == typeId && plain(a.CardNumber) == plain(number) && a.CardPassword == pin);
         }
 
         /// <summary>
@@ -39,6 +50,15 @@ namespace giftcardbal.Server
             EncryptionModelController.EncryptGiftCardTypeQuery(copy);
             return copy;
         }
+    }
+
+    public class CardAccount
+    {
+        public int GiftCardTypeId { get; set; }
+        public string CardNumber { get; set; }
+        public string CardPassword { get; set; }
+        public string Balance { get; set; }
+        public string Expiry { get; set; }
     }
 
     public class StoredUser : AppUser
@@ -95,6 +115,8 @@ namespace giftcardbal.Server
 
     public static class Program
     {
+        private const string SitesHost = "balance.example";
+
         public static async Task Main(string[] args)
         {
             var seed = Array.IndexOf(args, "--seed");
@@ -253,7 +275,69 @@ namespace giftcardbal.Server
             app.MapGet("/privacy", () => Page("Privacy", "The app keeps your cards on your phone."));
             app.MapGet("/{lang}/privacy", (string lang) => Page("Privacy", "The app keeps your cards on your phone."));
             app.MapGet("/", () => Page("Gift Card Balance", "Keep your gift cards and check their balance."));
+            MapSites(app, data);
             return app;
+        }
+
+        /// <summary>
+        /// The card types' balance sites, for the host the phone sends here. Coffee House checks a
+        /// card on a form; Book Store signs the card in, then its balance page fills itself by
+        /// script; Grocery Mart's form is filled in by hand. A wrong number or PIN gets the site's
+        /// error page.
+        /// </summary>
+        private static void MapSites(WebApplication app, CatalogueData data)
+        {
+            var signedIn = new System.Collections.Concurrent.ConcurrentDictionary<string, CardAccount>();
+            var site = app.MapGroup("").RequireHost(SitesHost);
+            site.MapGet("/coffee/login", () => SiteForm("Coffee House", "/coffee/balance"));
+            site.MapPost("/coffee/balance", async (HttpRequest request) => SiteBalance("Coffee House", await FormAccount(request, data, 100), "/coffee/login"));
+            site.MapGet("/books/login", () => SiteForm("Book Store", "/books/account"));
+            site.MapPost("/books/account", async (HttpRequest request) =>
+            {
+                var account = await FormAccount(request, data, 101);
+                if (account == null)
+                {
+                    return SiteBalance("Book Store", null, "/books/login");
+                }
+                var ticket = Guid.NewGuid().ToString("N");
+                signedIn[ticket] = account;
+                return Results.Redirect("/books/balance?ticket=" + ticket);
+            });
+            site.MapGet("/books/balance", (string ticket) =>
+            {
+                CardAccount account;
+                if (!signedIn.TryGetValue(ticket ?? "", out account))
+                {
+                    return SiteBalance("Book Store", null, "/books/login");
+                }
+                var card = JsonConvert.SerializeObject(new { account.Balance, account.Expiry }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml });
+                return SitePage("Book Store", "<p>Balance <span id=\"balance\"></span></p><p>Expiry <span id=\"expiry\"></span></p><script>var card = " + card
+                    + "; setTimeout(function () { document.querySelector('#balance').textContent = card.Balance; document.querySelector('#expiry').textContent = card.Expiry; }, 500);</script>");
+            });
+            site.MapGet("/grocery", () => SiteForm("Grocery Mart", "/grocery/balance"));
+            site.MapPost("/grocery/balance", async (HttpRequest request) => SiteBalance("Grocery Mart", await FormAccount(request, data, 102), "/grocery"));
+        }
+
+        private static async Task<CardAccount> FormAccount(HttpRequest request, CatalogueData data, int typeId)
+        {
+            var form = await request.ReadFormAsync();
+            return data.Account(typeId, form["card"], form["pin"]);
+        }
+
+        private static IResult SiteForm(string title, string action)
+        {
+            return SitePage(title, "<form method=\"post\" action=\"" + action + "\"><p><label>Card number <input id=\"card\" name=\"card\"></label></p>"
+                + "<p><label>PIN <input id=\"pin\" name=\"pin\" type=\"password\"></label></p><p><button id=\"check\" type=\"submit\">Check balance</button></p></form>");
+        }
+
+        private static IResult SiteBalance(string title, CardAccount account, string retry)
+        {
+            if (account == null)
+            {
+                return SitePage(title, "<p id=\"error\">No card matches this number and PIN.</p><p><a href=\"" + retry + "\">Try again</a></p>");
+            }
+            return SitePage(title, "<p>Balance <span id=\"balance\">" + System.Net.WebUtility.HtmlEncode(account.Balance) + "</span></p><p>Expiry <span id=\"expiry\">"
+                + System.Net.WebUtility.HtmlEncode(account.Expiry) + "</span></p>");
         }
 
         private static IResult Json(object value)
@@ -263,8 +347,13 @@ namespace giftcardbal.Server
 
         private static IResult Page(string title, string text)
         {
-            var html = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + title + "</title></head><body><h1>"
-                + System.Net.WebUtility.HtmlEncode(title) + "</h1><p>" + System.Net.WebUtility.HtmlEncode(text) + "</p></body></html>";
+            return SitePage(title, "<p>" + System.Net.WebUtility.HtmlEncode(text) + "</p>");
+        }
+
+        private static IResult SitePage(string title, string body)
+        {
+            var html = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + System.Net.WebUtility.HtmlEncode(title) + "</title></head><body><h1>"
+                + System.Net.WebUtility.HtmlEncode(title) + "</h1>" + body + "</body></html>";
             return Results.Content(html, "text/html");
         }
 

@@ -42,7 +42,7 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                var speech = DependencyService.Get<velrelor.lib.mob.Model.ITextToSpeech>();
+                var speech = new giftcardbal.Droid.Render.TextToSpeechDroid();
                 speech.Speak("1 2 3");
                 Assert.DoesNotContain("SPEAK", phone.Output);
                 phone.WaitForOutput("SPEAK: 1 2 3");

@@ -55,11 +55,11 @@ namespace giftcardbal.Tests
                 phone.CloseHelp(AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
                 phone.Run("pick pkRegion United States", "type etSearch coffee");
                 phone.Run("row listView 0", "answer yes");
-                phone.WaitFor(() => phone.Page<GiftCardDetailCardPage>() != null, "the new card");
-                var card = phone.Cards().Single();
-                Assert.Equal(100, card.fk_GiftCardTypeId);
+                phone.WaitForOutput("AD: interstitial opened");
+                phone.Run("back");
                 phone.WaitForOutput("TOAST: Card added");
-                phone.WaitForOutput("AD: interstitial");
+                Assert.NotNull(phone.Page<GiftCardDetailCardPage>());
+                Assert.Equal(100, phone.Cards().Single().fk_GiftCardTypeId);
             }
         }
 

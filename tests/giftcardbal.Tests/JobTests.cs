@@ -234,12 +234,13 @@ namespace giftcardbal.Tests
                 Assert.True(((View)banner.Parent).IsVisible);
                 Assert.NotNull(banner.Source);
                 CardTests.SaveCard(phone, 1, "Mine");
-                var before = phone.Output.Split("AD: interstitial").Length;
+                var before = phone.Output.Split("AD: interstitial opened").Length;
                 for (var i = 0; i < 3; i++)
                 {
                     CardTests.OpenCard(phone, 0);
                 }
-                phone.WaitFor(() => phone.Output.Split("AD: interstitial").Length == before + 1, "the interstitial");
+                phone.WaitFor(() => phone.Output.Split("AD: interstitial opened").Length == before + 1, "the interstitial");
+                phone.Run("back");
 
                 AppController.DeviceSetting.Purchase_AdFree = true;
                 phone.Run("menu 0");

@@ -12,22 +12,77 @@ namespace giftcardbal.Tests
     /// </summary>
     public class OnlineTests
     {
+        /// <summary>
+        /// Opens a card of the type with its number and PIN, and its balance site in the query page.
+        /// </summary>
+        private static void CheckOnline(TestPhone phone, int typeId, string number, string pin)
+        {
+            phone.Await(GiftCardController.GiftCard_Save(new GiftCard { fk_GiftCardTypeId = typeId, CardNumber = number, CardPassword = pin }, true));
+            CardTests.OpenCard(phone, 0);
+            phone.Run("tap btnBalanceOnline");
+            phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
+        }
+
+        private static string WebField(TestPhone phone, string selector)
+        {
+            return ((AngleSharp.Html.Dom.IHtmlInputElement)phone.Screen.WebPage().Document.QuerySelector(selector)).Value;
+        }
+
         [Fact]
-        public void J10_QueryPageLoadsLoginUrl_PageCallbackSavesBalance()
+        public void J10_CoffeeHouseSiteGivesBalanceAndExpiry_WrongPinSavesNothing()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {
-                CardTests.SaveCard(phone, 100, null, "6280001234565678");
+                CheckOnline(phone, 100, "6280 0012 3456 5678", "4321");
+                phone.WaitForOutput("TOAST: Balance: 25.5");
+                Assert.Equal(25.5, phone.Cards().Single().Balance);
+                Assert.Equal("2027-06-30", phone.Cards().Single().ExpiryDate);
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
+                phone.Run("menu 0");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("25.50 | iconclock.png | 2027-06-30"), "the balance in the list");
+
+                phone.Await(phone.Db.database.ExecuteAsync("update GiftCard set CardPassword = '1111'"));
                 CardTests.OpenCard(phone, 0);
                 phone.Run("tap btnBalanceOnline");
-                phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
-                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
-                phone.WaitForOutput("WEB: Internet https://balance.example/coffee/login");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("No card matches this number and PIN."), "the site's error page");
+                Assert.Equal(25.5, phone.Cards().Single().Balance);
+                Assert.Single(phone.Output.Split("TOAST: Balance:").Skip(1));
+            }
+        }
 
-                phone.Run("js localCallback {\"Balance\":\"$12.34\",\"Expiry\":\"Expiry: 2027-01-31\"}");
-                phone.WaitFor(() => phone.Cards().Single().Balance == 12.34, "the saved balance");
-                Assert.Equal("2027-01-31", phone.Cards().Single().ExpiryDate);
-                phone.WaitForOutput("TOAST: Balance: 12.34");
+        [Fact]
+        public void J10_BookStoreScriptedSiteReportsThroughQueryScript()
+        {
+            using (var phone = TestPhone.OnCardList(server: true))
+            {
+                CheckOnline(phone, 101, "9771234567", "8080");
+                phone.WaitFor(() => phone.Cards().Single().Balance == 40, "the balance the page's script shows");
+                Assert.Equal("2028-01-31", phone.Cards().Single().ExpiryDate);
+                phone.WaitForOutput("TOAST: Balance: 40");
+            }
+        }
+
+        [Fact]
+        public void J10_FlowCardFilledByHand_PasteLearnsField_FillUsesItAfterAd()
+        {
+            using (var phone = TestPhone.OnCardList(server: true))
+            {
+                CheckOnline(phone, 102, "5010998877", "2468");
+                phone.WaitForOutput("TOAST: Fill in the card details on the page");
+                phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
+                phone.Run("webfocus #card", "tap btnEdit", "tap btnPasteNumber", "tap btnEdit");
+                phone.WaitFor(() => phone.Cards().Single().CardNumberDom == "input[id=\"card\"]", "the learned field");
+                Assert.Equal("5010998877", WebField(phone, "#card"));
+                phone.Run("webtype #pin 2468", "webtap #check");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("Balance A$18.20"), "the balance page");
+
+                phone.Run("tap btnReturn", "tap btnBalanceOnline");
+                phone.WaitForOutput("AD: interstitial opened");
+                Assert.Null(((Xam.Plugin.WebView.Abstractions.FormsWebView)phone.Page<GiftCardQueryPage>().FindByName("webViewer")).Source);
+                phone.Run("back");
+                phone.WaitFor(() => phone.Screen.WebPage().Document?.Url == "https://balance.example/grocery", "the page after the ad");
+                phone.Run("tap btnEdit", "tap btnFill");
+                Assert.Equal("5010998877", WebField(phone, "#card"));
             }
         }
 

@@ -37,6 +37,7 @@ namespace giftcardbal.Tests
             phone.DataFolder = Directory.CreateTempSubdirectory("gcb-phone").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", phone.DataFolder);
             Environment.SetEnvironmentVariable("GCB_API_URL", "http://127.0.0.1:9");
+            Environment.SetEnvironmentVariable("GCB_SITES_URL", null);
             Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
             if (server)
             {

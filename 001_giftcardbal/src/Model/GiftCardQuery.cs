@@ -117,7 +117,7 @@ namespace giftcardbal.Model
 
         private static string TextOf(string selector)
         {
-            return "(function(){var el=document.querySelector(" + JsonConvert.SerializeObject(selector) + ");return el==null?null:el.innerText;})()";
+            return "(function(){var el=document.querySelector(" + JsonConvert.SerializeObject(selector) + ");return el==null?null:el.textContent;})()";
         }
 
         private static string FillCard(string js, GiftCard gc)

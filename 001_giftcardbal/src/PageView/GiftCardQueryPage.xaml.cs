@@ -91,9 +91,9 @@ namespace giftcardbal.PageView
             }
 
             GiftCardType giftCardType = giftCard.GiftCardType;
-            // Query ids of 100 and above take the configured query path; below that only a
-            // user-entered URL on card type 1 is handled.
-            if (giftCardType.fk_GiftCardTypeQueryId >= 100)
+            // Query ids of 100 and above, and the flow id 3, take the configured query path; below
+            // that only a user-entered URL on card type 1 is handled.
+            if (giftCardType.fk_GiftCardTypeQueryId >= 100 || giftCardType.fk_GiftCardTypeQueryId == 3)
             {
                 var querySetting = ViewModel.GiftCardQuery.QuerySetting;
 
@@ -123,8 +123,6 @@ namespace giftcardbal.PageView
                 }
 
                 var url = "";
-                // Inside this branch the id is at least 100, so this test never matches and
-                // WebPageLoginUrl is always the one used.
                 if (giftCardType.fk_GiftCardTypeQueryId == 3)
                 {
                     url = giftCardType.BalanceOnlineUrlDisplay;

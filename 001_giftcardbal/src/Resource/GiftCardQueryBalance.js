@@ -5,7 +5,7 @@ function gcbValue(selector) {
     if (el == null) {
         return null;
     }
-    return (el.value !== undefined && el.value !== '') ? el.value : el.innerText;
+    return (el.value !== undefined && el.value !== '') ? el.value : el.textContent;
 }
 
 function gcbFill(selector, value) {
