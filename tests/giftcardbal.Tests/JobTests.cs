@@ -182,6 +182,19 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
+        public void J17_ChosenLanguageReachesTheScreen_AfterRestartToo()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                phone.Run("menu Settings", "pick pkLanguage German", "tap icontick.png", "menu");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("row 0: menubarcardlist.png | Meine Karten"), "the German menu");
+                phone.Restart();
+                phone.Run("menu 3");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("== SettingPage \"Einstellungen\""), "the German settings page");
+            }
+        }
+
+        [Fact]
         public void J22_HelpLoadsOnlinePage_LocalPageOnRequest()
         {
             using (var phone = TestPhone.OnCardList())

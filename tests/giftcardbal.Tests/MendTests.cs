@@ -76,7 +76,7 @@ namespace giftcardbal.Tests
                 phone.WaitFor(() => phone.Setting().Purchase_AdFree, "ad free");
                 Assert.True(AdvertController.IsAdFree());
 
-                phone.Run("menu Settings");
+                phone.Run("menu 3");
                 phone.WaitFor(() => ((Picker)phone.Screen.Find("pkLanguage")).SelectedItem != null, "the saved language");
                 var language = (System.Globalization.CultureInfo)((Picker)phone.Screen.Find("pkLanguage")).SelectedItem;
                 Assert.Equal("de", language.Name);

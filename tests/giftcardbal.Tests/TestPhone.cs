@@ -79,8 +79,6 @@ namespace giftcardbal.Tests
             velrelor.lib.mob.Global.VelrelorApp.IsTestMode = false;
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
-            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
-            System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
             Plugin.LocalNotifications.LocalNotificationsImplementation.Scheduled.Clear();
             while (PopupNavigation.Instance.PopupStack.Count > 0)
             {
