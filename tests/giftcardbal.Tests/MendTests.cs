@@ -129,7 +129,7 @@ namespace giftcardbal.Tests
                 phone.Run("link https://cardlink.example/link/add?id=102");
                 phone.WaitFor(() => phone.Page<GiftCardSearchPage>() != null, "the search page");
                 phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AppHelpGiftCardSearchPageEverDisplayed);
-                Assert.Contains("row 0: flag101.png | Grocery Mart", phone.Screen.Draw());
+                phone.WaitFor(() => phone.Screen.Draw().Contains("row 0: flag101.png | Grocery Mart"), "the linked card type");
                 Assert.DoesNotContain("Not found", phone.Output);
             }
         }

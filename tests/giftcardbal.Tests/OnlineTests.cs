@@ -35,7 +35,7 @@ namespace giftcardbal.Tests
             {
                 CheckOnline(phone, 100, "6280 0012 3456 5678", "4321");
                 phone.WaitForOutput("TOAST: Balance: 25.5");
-                Assert.Equal(25.5, phone.Cards().Single().Balance);
+                phone.WaitFor(() => phone.Cards().Single().Balance == 25.5, "the saved balance");
                 Assert.Equal("2027-06-30", phone.Cards().Single().ExpiryDate);
                 phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.AskedHelp);
                 phone.Run("menu 0");
@@ -82,7 +82,7 @@ namespace giftcardbal.Tests
                 phone.Run("back");
                 phone.WaitFor(() => phone.Screen.WebPage().Document?.Url == "https://balance.example/grocery", "the page after the ad");
                 phone.Run("tap btnEdit", "tap btnFill");
-                Assert.Equal("5010998877", WebField(phone, "#card"));
+                phone.WaitFor(() => WebField(phone, "#card") == "5010998877", "the filled field");
             }
         }
 
@@ -122,7 +122,8 @@ namespace giftcardbal.Tests
 
                 AppController.DeviceSetting.Purchase_GCB_Coin = 30;
                 phone.Run("type etLoginPassword secret", "tap Login");
-                phone.WaitFor(() => phone.Setting().Account_UserEmail == "ann@example.com", "the login");
+                phone.WaitForOutput("TOAST: Completed");
+                Assert.Equal("ann@example.com", phone.Setting().Account_UserEmail);
                 Assert.Contains("ann@example.com", File.ReadAllText(Path.Combine(phone.ServerStore, "users.json")));
 
                 AppController.DeviceSetting.Purchase_GCB_Coin = 0;
