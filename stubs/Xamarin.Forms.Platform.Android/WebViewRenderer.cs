@@ -32,6 +32,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         private static readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
         private readonly FormsWebView view;
+        private readonly UiThread ui = UiThread.Current;
         private readonly IBrowsingContext browser;
         private readonly JsScriptingService scripting;
 
@@ -40,7 +41,7 @@ namespace Xamarin.Forms.Platform.Android
             this.view = view;
             browser = BrowsingContext.New(Configuration.Default
                 .With(new PhoneRequester())
-                .With<IEventLoop>(context => new UiEventLoop())
+                .With<IEventLoop>(context => new UiEventLoop(ui))
                 .With<INavigationHandler>(context => new Navigator(this))
                 .WithDefaultLoader(new LoaderOptions { IsResourceLoadingEnabled = true })
                 .WithJs());
@@ -77,7 +78,7 @@ namespace Xamarin.Forms.Platform.Android
             var source = view.Source;
             var contentType = view.ContentType;
             Console.WriteLine("WEB: " + contentType + " " + source);
-            UiThread.Current.Post(_ =>
+            ui.Post(_ =>
             {
                 if (contentType == WebViewContentType.StringData)
                 {
@@ -257,7 +258,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 if (previous != null)
                 {
-                    UiThread.Current.Post(_ => previous.Dispose(), null);
+                    renderer.ui.Post(_ => previous.Dispose(), null);
                 }
                 renderer.view.HandleNavigationCompleted(document.Url);
                 return document;
@@ -330,21 +331,28 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The pages' tasks run on the UI thread; those that come with a page's timers do not keep
-        /// the phone from being quiet.
+        /// The pages' tasks run on the UI thread of the phone that made the view; those that come
+        /// with a page's timers do not keep the phone from being quiet.
         /// </summary>
         private class UiEventLoop : IEventLoop
         {
+            private readonly UiThread ui;
+
+            public UiEventLoop(UiThread ui)
+            {
+                this.ui = ui;
+            }
+
             public ICancellable Enqueue(Action<CancellationToken> action, TaskPriority priority)
             {
                 var task = new LoopTask(action);
-                if (UiThread.Current.IsUiThread)
+                if (ui.IsUiThread)
                 {
-                    UiThread.Current.Post(_ => task.Run(), null);
+                    ui.Post(_ => task.Run(), null);
                 }
                 else
                 {
-                    UiThread.Current.PostTick(task.Run, true);
+                    ui.PostTick(task.Run, true);
                 }
                 return task;
             }
