@@ -130,8 +130,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Runs one queued item: null when there was none, else whether it was real work. Only real
-        /// work can change the pages, so animation ticks skip AfterWork.
+        /// Runs one queued item: null when there was none, else whether it was real work. Clock work
+        /// skips AfterWork unless it may change the pages (posted with refresh).
         /// </summary>
         private bool? RunOne(TimeSpan wait)
         {

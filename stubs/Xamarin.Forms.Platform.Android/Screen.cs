@@ -156,11 +156,8 @@ namespace Xamarin.Forms.Platform.Android
         public void Resume()
         {
             paused = false;
-            shown = Pages();
-            foreach (var page in shown)
-            {
-                page.SendAppearing();
-            }
+            shown = new List<Page>();
+            Refresh();
         }
 
         /// <summary>

@@ -73,6 +73,14 @@ namespace Xamarin.Forms.Platform.Android
             get { return browser.Active; }
         }
 
+        /// <summary>
+        /// The schemes the phone's browser loads: the web's and the app's assets.
+        /// </summary>
+        private static bool Loads(string protocol)
+        {
+            return protocol == "http" || protocol == "https" || protocol == "file";
+        }
+
         private void Load()
         {
             var source = view.Source;
@@ -173,13 +181,13 @@ namespace Xamarin.Forms.Platform.Android
             var line = new StringBuilder();
             if (Document?.Body != null)
             {
-                AddLines(Document.Body, lines, line);
+                AddLines(Document.Body, Document.ActiveElement, lines, line);
             }
             Flush(lines, line);
             return lines;
         }
 
-        private void AddLines(INode node, List<string> lines, StringBuilder line)
+        private static void AddLines(INode node, IElement cursor, List<string> lines, StringBuilder line)
         {
             foreach (var child in node.ChildNodes)
             {
@@ -203,11 +211,11 @@ namespace Xamarin.Forms.Platform.Android
                 if (control)
                 {
                     var value = (element as IHtmlInputElement)?.Value ?? (element as IHtmlTextAreaElement)?.Value ?? element.TextContent.Trim();
-                    line.Append(" [" + element.LocalName + (string.IsNullOrEmpty(element.Id) ? "" : "#" + element.Id) + " \"" + value + "\"" + (Document.ActiveElement == element ? " (cursor)" : "") + "] ");
+                    line.Append(" [" + element.LocalName + (string.IsNullOrEmpty(element.Id) ? "" : "#" + element.Id) + " \"" + value + "\"" + (cursor == element ? " (cursor)" : "") + "] ");
                 }
                 else
                 {
-                    AddLines(element, lines, line);
+                    AddLines(element, cursor, lines, line);
                 }
                 if (!inline)
                 {
@@ -241,7 +249,7 @@ namespace Xamarin.Forms.Platform.Android
 
             public bool SupportsProtocol(string protocol)
             {
-                return protocol == "http" || protocol == "https" || protocol == "file";
+                return Loads(protocol);
             }
 
             public async Task<IDocument> NavigateAsync(DocumentRequest request, CancellationToken cancel)
@@ -275,7 +283,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             public override bool SupportsProtocol(string protocol)
             {
-                return protocol == "http" || protocol == "https" || protocol == "file";
+                return Loads(protocol);
             }
 
             protected override Task<IResponse> PerformRequestAsync(Request request, CancellationToken cancel)

@@ -11,9 +11,9 @@ namespace giftcardbal.Tests
 {
     public class CardTests
     {
-        public static GiftCard SaveCard(TestPhone phone, int typeId, string name = null, string number = null)
+        public static GiftCard SaveCard(TestPhone phone, int typeId, string name = null, string number = null, string pin = null)
         {
-            var card = new GiftCard { fk_GiftCardTypeId = typeId, CardName = name, CardNumber = number };
+            var card = new GiftCard { fk_GiftCardTypeId = typeId, CardName = name, CardNumber = number, CardPassword = pin };
             phone.Await(GiftCardController.GiftCard_Save(card, true));
             return card;
         }

@@ -17,7 +17,7 @@ namespace giftcardbal.Tests
         /// </summary>
         private static void CheckOnline(TestPhone phone, int typeId, string number, string pin)
         {
-            phone.Await(GiftCardController.GiftCard_Save(new GiftCard { fk_GiftCardTypeId = typeId, CardNumber = number, CardPassword = pin }, true));
+            CardTests.SaveCard(phone, typeId, null, number, pin);
             CardTests.OpenCard(phone, 0);
             phone.Run("tap btnBalanceOnline");
             phone.WaitFor(() => phone.Page<GiftCardQueryPage>() != null, "the query page");
