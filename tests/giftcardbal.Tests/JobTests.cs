@@ -186,7 +186,9 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                phone.Run("menu Settings", "pick pkLanguage German", "tap icontick.png", "menu");
+                phone.Run("menu Settings", "pick pkLanguage German", "tap icontick.png");
+                phone.WaitFor(() => phone.Screen.Draw().Contains("[Mehr]"), "the rebuilt shell in German");
+                phone.Run("menu");
                 phone.WaitFor(() => phone.Screen.Draw().Contains("row 0: menubarcardlist.png | Meine Karten"), "the German menu");
                 phone.Restart();
                 phone.Run("menu 3");

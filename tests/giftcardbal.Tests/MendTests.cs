@@ -75,6 +75,7 @@ namespace giftcardbal.Tests
                 phone.Run("menu Settings", "pick pkLanguage German", "type Editor goodday", "tap icontick.png");
                 phone.WaitFor(() => phone.Setting().Purchase_AdFree, "ad free");
                 Assert.True(AdvertController.IsAdFree());
+                phone.WaitFor(() => phone.Screen.Draw().Contains("[Mehr]"), "the rebuilt shell in German");
 
                 phone.Run("menu 3");
                 phone.WaitFor(() => ((Picker)phone.Screen.Find("pkLanguage")).SelectedItem != null, "the saved language");
