@@ -108,19 +108,19 @@ namespace giftcardbal
                 switch (args[0].ToLower())
                 {
                     case "add":
-                        // Removing "id=" leaves only the number. With no query the string is empty
-                        // and nothing opens; a non-numeric id makes Int32.Parse throw.
-                        var str = args.Length > 1 ? args[1].Replace("id=", string.Empty) : string.Empty;
-                        if (!string.IsNullOrEmpty(str))
+                        // Removing "id=" and any further parameters leaves only the number. With no
+                        // query, or an id that is not a number, nothing opens.
+                        var str = args.Length > 1 ? args[1].Replace("id=", string.Empty).Split('&')[0] : string.Empty;
+                        if (Int32.TryParse(str, out int id))
                         {
-                            OpenSearchPage(Int32.Parse(str));
+                            OpenSearchPage(id);
                         }
                         break;
                     case "edit":
-                        var str1 = args.Length > 1 ? args[1].Replace("id=", string.Empty) : string.Empty;
-                        if (!string.IsNullOrEmpty(str1))
+                        var str1 = args.Length > 1 ? args[1].Replace("id=", string.Empty).Split('&')[0] : string.Empty;
+                        if (Int32.TryParse(str1, out int id1))
                         {
-                            OpenDetailPage(Int32.Parse(str1));
+                            OpenDetailPage(id1);
                         }
                         break;
                 }

@@ -189,8 +189,10 @@ namespace giftcardbal.Server
                 });
             }
 
-            app.MapGet("/MobileUser/UserRegister", (string email, string password, string deviceId) =>
+            app.MapPost("/MobileUser/UserRegister", async (HttpRequest request) =>
             {
+                var form = await request.ReadFormAsync();
+                string email = form["email"], password = form["password"], deviceId = form["deviceId"];
                 if (string.IsNullOrWhiteSpace(email) || string.IsNullOrEmpty(password))
                 {
                     return Results.Text("Email and password are required");
@@ -204,10 +206,11 @@ namespace giftcardbal.Server
                 store.Save(user);
                 return Results.Text("");
             });
-            app.MapGet("/MobileUser/UserLogin", (string email, string password) =>
+            app.MapPost("/MobileUser/UserLogin", async (HttpRequest request) =>
             {
-                var user = store.Find(email);
-                return Results.Text(user != null && user.PasswordHash == EncryptionController.HashSHA512(password ?? "") ? "" : "Invalid email or password");
+                var form = await request.ReadFormAsync();
+                var user = store.Find(form["email"]);
+                return Results.Text(user != null && user.PasswordHash == EncryptionController.HashSHA512(form["password"].ToString()) ? "" : "Invalid email or password");
             });
             app.MapPost("/MobileUser/UserDataMerge", async (HttpRequest request) =>
             {

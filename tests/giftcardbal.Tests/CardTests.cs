@@ -60,6 +60,11 @@ namespace giftcardbal.Tests
                 phone.WaitForOutput("TOAST: Card added");
                 Assert.NotNull(phone.Page<GiftCardDetailCardPage>());
                 Assert.Equal(100, phone.Cards().Single().fk_GiftCardTypeId);
+
+                phone.CloseHelp(AppSettingKey.Has_VisitedAppGiftCard);
+                phone.Run("tap Options", "answer Delete", "answer yes");
+                phone.WaitFor(() => phone.Page<GiftCardListPage>() != null && phone.Page<GiftCardDetailCardPage>() == null, "the card list");
+                Assert.Empty(phone.Cards());
             }
         }
 

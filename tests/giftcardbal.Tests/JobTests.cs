@@ -153,7 +153,8 @@ namespace giftcardbal.Tests
             using (var phone = TestPhone.OnCardList())
             {
                 var card = CardTests.SaveCard(phone, 1, "Linked");
-                phone.Run("link https://cardlink.example/link/edit?id=" + card.GiftCardId);
+                phone.Run("link https://cardlink.example/link/add?id=abc");
+                phone.Run("link https://cardlink.example/link/edit?id=" + card.GiftCardId + "&ref=share");
                 phone.WaitFor(() => phone.Page<GiftCardDetailPage>() != null, "the linked card");
                 Assert.Equal("Linked", App.CurrentCard.CardName);
                 phone.CloseHelp(lori.lib.mob.Model.AppSettingKey.Has_VisitedAppGiftCardCustomise);

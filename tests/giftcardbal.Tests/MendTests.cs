@@ -220,5 +220,19 @@ namespace giftcardbal.Tests
                 Assert.All(new[] { 100, 110, 120 }, id => Assert.Contains(id, LocalNotificationsImplementation.Scheduled.Keys));
             }
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SavePngWritesTheGivenPathWhole()
+        {
+            var folder = Directory.CreateTempSubdirectory("gcb-png").FullName;
+            var png = Path.Combine(folder, "shot.png");
+            Assert.True(await FileController.SavePNG(png, new byte[] { 1, 2, 3, 4 }));
+            Assert.True(await FileController.SavePNG(png, new byte[] { 5 }));
+            Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(png));
+
+            var jpeg = Path.Combine(folder, "shot.jpeg");
+            Assert.True(await FileController.SavePNG(jpeg, new MemoryStream(new byte[] { 6, 7 })));
+            Assert.Equal(new byte[] { 6, 7 }, File.ReadAllBytes(jpeg));
+        }
     }
 }

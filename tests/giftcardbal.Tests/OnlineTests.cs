@@ -50,15 +50,31 @@ namespace giftcardbal.Tests
             }
         }
 
+        /// <summary>
+        /// On a phone that writes decimals with a comma, and with a page text holding no number.
+        /// </summary>
         [Fact]
         public void J10_BookStoreScriptedSiteReportsThroughQueryScript()
         {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
             using (var phone = TestPhone.OnCardList(server: true))
             {
-                CheckOnline(phone, 101, "9771234567", "8080");
-                phone.WaitFor(() => phone.Cards().Single().Balance == 40, "the balance the page's script shows");
-                Assert.Equal("2028-01-31", phone.Cards().Single().ExpiryDate);
-                phone.WaitForOutput("TOAST: Balance: 40");
+                try
+                {
+                    System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                    CheckOnline(phone, 101, "9771234567", "8080");
+                    phone.WaitFor(() => phone.Cards().Single().ExpiryDate == "2028-01-31", "the balance the page's script shows");
+                    Assert.Equal(40, phone.Cards().Single().Balance);
+                    phone.WaitForOutput("TOAST: Balance: 40");
+
+                    phone.Page<GiftCardQueryPage>().CallBack("{\"Balance\":\"n/a\"}", null);
+                    phone.Run("screen");
+                    Assert.Equal(40, phone.Cards().Single().Balance);
+                }
+                finally
+                {
+                    System.Globalization.CultureInfo.CurrentCulture = culture;
+                }
             }
         }
 

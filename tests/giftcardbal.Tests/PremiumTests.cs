@@ -82,6 +82,60 @@ namespace giftcardbal.Tests
 
                 phone.Run("switch swRestoreAppend off", "tap btnRestore", "answer yes");
                 phone.WaitFor(() => phone.Cards().Count == 1 && phone.Cards()[0].Description == null, "the replaced cards");
+
+                File.WriteAllText(Path.Combine(phone.DataFolder, "bk", "gcb-card-damaged.dat"), "damaged");
+                phone.Run("tab 0", "tab 1", "pick pkRestore gcb-card-damaged.dat", "tap btnRestore", "answer yes");
+                phone.WaitForOutput("TOAST: Error");
+                Assert.Single(phone.Cards());
+            }
+        }
+
+        [Fact]
+        public void RestoreOnAnotherPhone_KeepsEachPhotoOnItsSide()
+        {
+            string backup;
+            using (var phone = TestPhone.OnCardList())
+            {
+                var back = new Model.GiftCardImage { ImageBlob = new byte[] { 1 } };
+                phone.Await(GiftCardController.GiftCardImage_Save(back));
+                var front = new Model.GiftCardImage { ImageBlob = new byte[] { 2 } };
+                phone.Await(GiftCardController.GiftCardImage_Save(front));
+                var card = new Model.GiftCard { fk_GiftCardTypeId = 1, fk_GiftCardImageId_PhotoFront = front.GiftCardImageId, fk_GiftCardImageId_PhotoBack = back.GiftCardImageId };
+                phone.Await(GiftCardController.GiftCard_Save(card, true));
+                GiveCoins(phone, 100);
+                phone.Run("menu Premium", "switch swBackup on", "answer yes", "tab 1", "tap btnBackup", "answer yes");
+                phone.WaitFor(() => Directory.GetFiles(Path.Combine(phone.DataFolder, "bk")).Length == 1, "the backup file");
+                backup = Directory.GetFiles(Path.Combine(phone.DataFolder, "bk"))[0];
+            }
+            using (var phone = TestPhone.OnCardList())
+            {
+                Directory.CreateDirectory(Path.Combine(phone.DataFolder, "bk"));
+                File.Copy(backup, Path.Combine(phone.DataFolder, "bk", Path.GetFileName(backup)));
+                GiveCoins(phone, 100);
+                phone.Run("menu Premium", "switch swBackup on", "answer yes", "tab 1", "pick pkRestore 0", "tap btnRestore", "answer yes");
+                phone.WaitFor(() => phone.Cards().Count == 1, "the restored card");
+                var card = phone.Cards().Single();
+                Assert.Equal(new byte[] { 2 }, phone.Await(GiftCardController.GiftCardImage_Get(card.fk_GiftCardImageId_PhotoFront)).ImageBlob);
+                Assert.Equal(new byte[] { 1 }, phone.Await(GiftCardController.GiftCardImage_Get(card.fk_GiftCardImageId_PhotoBack)).ImageBlob);
+            }
+        }
+
+        [Fact]
+        public void EncryptionFailure_RollsBackAndSays_RestoreWithoutBackupKeepsCards()
+        {
+            using (var phone = TestPhone.OnCardList())
+            {
+                var card = new Model.GiftCard { fk_GiftCardTypeId = 1, CardNumber = "6280 1234", fk_GiftCardImageId_PhotoFront = 99 };
+                phone.Await(GiftCardController.GiftCard_Save(card, true));
+                GiveCoins(phone, 100);
+                phone.Run("menu Premium", "switch swEncryption on", "answer yes", "tab 1");
+                phone.Run("type etPasscode 2468", "type etPasscodeConfirm 2468", "tap btnPasscodeSave", "answer yes");
+                phone.WaitForOutput("TOAST: Error");
+                Assert.Null(AppController.DeviceSetting.Purchase_Encryption_PasscodeHash);
+                Assert.Equal("6280 1234", phone.Await(phone.Db.database.QueryScalarsAsync<string>("select CardNumber from GiftCard")).Single());
+
+                Assert.False(phone.Await(FileController.DbFile_Restore("gcb-sqlite-none.db3")));
+                Assert.Single(phone.Cards());
             }
         }
     }

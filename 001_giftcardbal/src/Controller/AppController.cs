@@ -91,6 +91,7 @@ namespace giftcardbal.Controller
                 catch (Exception ex)
                 {
                     velrelor.lib.mob.Controller.ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
+                    return false;
                 }
                 App.MobileApp.ShortAlert(AppResources.AppCompleted);
                 return true;

@@ -17,7 +17,8 @@ namespace giftcardbal.Controller
         {
             var postContent = $"email={Uri.EscapeDataString(email ?? "")}&password={Uri.EscapeDataString(psw ?? "")}";
 
-            HttpResult http = await HttpController.HttpGet(AppController.app_apiurl + "/MobileUser/UserLogin?" + postContent, false);
+            // Sent as a form body, so the password stays out of the URL and the logs that keep it.
+            HttpResult http = await HttpController.HttpPost(AppController.app_apiurl + "/MobileUser/UserLogin", new StringContent(postContent, Encoding.UTF8, "application/x-www-form-urlencoded"), false);
             if (http == null)
             {
                 return "Error";
@@ -29,7 +30,7 @@ namespace giftcardbal.Controller
         {
             var postContent = $"email={Uri.EscapeDataString(email ?? "")}&password={Uri.EscapeDataString(psw ?? "")}&deviceId={deviceId}";
 
-            HttpResult http = await HttpController.HttpGet(AppController.app_apiurl + "/MobileUser/UserRegister?" + postContent, false);
+            HttpResult http = await HttpController.HttpPost(AppController.app_apiurl + "/MobileUser/UserRegister", new StringContent(postContent, Encoding.UTF8, "application/x-www-form-urlencoded"), false);
             if (http == null)
             {
                 return "Error";
@@ -146,6 +147,7 @@ namespace giftcardbal.Controller
                 }
                 var postContent = $"deviceId={referDeviceId}&deviceInstall={installDeviceId}&awardType=SocialShareInstall";
                 HttpResult http = await HttpController.HttpGet(AppController.app_apiurl + "/MobileUser/DeviceAward?" + postContent, false);
+                return http.Success;
             }
             catch (Exception ex)
             {

@@ -26,8 +26,11 @@ namespace giftcardbal.Controller
         public static string ReadResourceFile(string fileName)
         {
             Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream($"giftcardbal.Resource.{fileName}");
-            StreamReader reader = new StreamReader(stream);
-            return reader.ReadToEnd();
+            // Disposing the reader also disposes the resource stream.
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
 
@@ -147,7 +150,8 @@ namespace giftcardbal.Controller
 
         public static async Task<bool> SavePNG(string filePath, byte[] png)
         {
-            IFile file = await FileSystem.Current.GetFileFromPathAsync(filePath);
+            // Created anew, or emptied when it exists, so no bytes of an older, longer file remain.
+            IFile file = await (await FileSystem.Current.GetFolderFromPathAsync(Path.GetDirectoryName(filePath))).CreateFileAsync(Path.GetFileName(filePath), CreationCollisionOption.ReplaceExisting);
             using (MemoryStream memoryStreamHandler = new MemoryStream())
             {
                 await memoryStreamHandler.WriteAsync(png, 0, png.Length);
@@ -167,8 +171,8 @@ namespace giftcardbal.Controller
 
         public static async Task<bool> SavePNG(string filePath, Stream data)
         {
-            IFolder destinationFolder = await FileSystem.Current.LocalStorage.CreateFolderAsync("data", CreationCollisionOption.OpenIfExists);
-            IFile file = await destinationFolder.CreateFileAsync("f1.jpeg", CreationCollisionOption.ReplaceExisting);
+            IFolder destinationFolder = await FileSystem.Current.GetFolderFromPathAsync(Path.GetDirectoryName(filePath));
+            IFile file = await destinationFolder.CreateFileAsync(Path.GetFileName(filePath), CreationCollisionOption.ReplaceExisting);
 
             // "Convert" Stream to Byte[]
             byte[] bytes = new byte[data.Length];
@@ -296,12 +300,19 @@ namespace giftcardbal.Controller
 
         public static async Task<bool> DbFile_Restore(string fileName = "gcb-sqlite-active.db3")
         {
+            // The backup is looked up in the "ss" folder that DbFile_Backup writes to. If it is
+            // missing, nothing is deleted and false is returned.
+            string fileFromPath = System.IO.Path.Combine(FileSystem.Current.LocalStorage.Path, "ss", fileName);
+            IFile fileFrom = await FileSystem.Current.GetFileFromPathAsync(fileFromPath);
+            if (fileFrom == null)
+            {
+                return false;
+            }
+
             // The connection is closed before files are deleted so no open handle writes them
             // back.
             await App.Database.DB_Checkpoint();
             await App.Database.database.CloseAsync();
-
-            string fileFromPath;
 
             // The -shm and -wal files are deleted with the main file; stale ones left beside the
             // restored database could be applied to it on the next open.
@@ -331,10 +342,6 @@ namespace giftcardbal.Controller
 
 
 
-            // The backup is looked up in the "ss" folder that DbFile_Backup writes to. If it is
-            // missing, the database files are already deleted and nothing replaces them.
-            fileFromPath = System.IO.Path.Combine(FileSystem.Current.LocalStorage.Path, "ss", fileName);
-            IFile fileFrom = await FileSystem.Current.GetFileFromPathAsync(fileFromPath);
             if (fileFrom != null)
             {
                 string folderTo = App.MobileApp.GetDbPath("");

@@ -32,10 +32,9 @@ namespace giftcardbal.Controller
         public static async Task<HttpResult> HttpGetWithLogin(string url, bool beerer = true)
         {
             var HttpResult = await HttpGet(url, true);
-            // The login popup only opens on 403 here, while the POST variant opens it on 401. The
-            // result is returned either way, so callers still have to handle the failure
-            // themselves.
-            if (HttpResult.StatusCode == HttpStatusCode.Forbidden)
+            // The login popup opens on 401, as in the POST variant. The result is returned either
+            // way, so callers still have to handle the failure themselves.
+            if (HttpResult.StatusCode == HttpStatusCode.Unauthorized)
             {
                 PopupLoginPage popup = new PopupLoginPage();
                 await PopupNavigation.Instance.PushAsync(popup,true);
@@ -196,9 +195,8 @@ namespace giftcardbal.Controller
         public static bool Browser_ValidateUrlFormat(string url)
         {
             Uri u = null;
-            // RelativeOrAbsolute accepts almost any text as a relative URI, so this rarely returns
-            // false.
-            if (Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out u))
+            // Only an absolute URI can be opened or loaded, so relative text is refused.
+            if (Uri.TryCreate(url, UriKind.Absolute, out u))
             {
                 return true;
             }

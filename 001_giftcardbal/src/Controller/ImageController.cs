@@ -1,3 +1,4 @@
+using System;
 using giftcardbal.Control;
 using Xamarin.Forms;
 
@@ -221,16 +222,15 @@ namespace giftcardbal.Controller
         public static void btnZoomIn_Clicked(ImageCropView img)
         {
             var zoom = img.ManualZoom;
-            // Adds 0.5 while below MaxZoom, so the result can pass MaxZoom by up to 0.5. For
-            // example, with MaxZoom 2.2, a zoom of 2.0 goes to 2.5 and is then pulled back to 2.2
-            // on the next press.
+            // Adds 0.5 while below MaxZoom, and never passes MaxZoom. For example, with MaxZoom
+            // 2.2, a zoom of 2.0 goes to 2.2.
             if (zoom >= img.MaxZoom)
             {
                 zoom = img.MaxZoom;
             }
             else
             {
-                zoom += 0.5;
+                zoom = Math.Min(zoom + 0.5, img.MaxZoom);
             }
             img.ManualZoom = zoom;
         }

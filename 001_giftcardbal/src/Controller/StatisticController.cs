@@ -70,16 +70,16 @@ namespace giftcardbal.Controller
             if (App.IsTestMode)
                 return;
 
-            // Reports within 2 seconds of the last one are dropped. The time is only set once the
-            // task runs, so calls made before that can all get through.
+            // Reports within 2 seconds of the last one are dropped. The time is set before the
+            // task starts, so calls made before it runs are dropped too.
             if ((DateTime.Now - CardSearch_MissingTime).TotalMilliseconds < 2000) // 2 secs
                 return;
+            CardSearch_MissingTime = DateTime.Now;
 
             Task.Run(async () =>
             {
                 try
                 {
-                    CardSearch_MissingTime = DateTime.Now;
                     // Null name or region is sent as an empty value.
                     var data = $"cardname=" + Uri.EscapeDataString(cardname ?? "") + "&region=" + Uri.EscapeDataString(region ?? "");
                     await HttpController.HttpGet(AppController.app_apiurl + "/Mobile/CardSearchMissing?" + data, true);

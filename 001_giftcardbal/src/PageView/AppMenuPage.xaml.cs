@@ -93,7 +93,8 @@ namespace giftcardbal.PageView
             // user
             imgLogin.IsVisible = (string.IsNullOrWhiteSpace(AppController.DeviceSetting.Account_UserEmail) || App.IsTestMode);
 
-            // login event
+            // login event, subscribed once however often the menu appears
+            MessagingCenter.Unsubscribe<Page, string>(this, "LoggedIn");
             MessagingCenter.Subscribe<Page, string>(this, "LoggedIn", (sender, args) =>
             {
                 imgLogin.IsVisible = (string.IsNullOrWhiteSpace(AppController.DeviceSetting.Account_UserEmail) || App.IsTestMode);

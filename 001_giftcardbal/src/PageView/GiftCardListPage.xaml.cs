@@ -57,7 +57,7 @@ namespace giftcardbal.PageView
                 giftcards.AddRange(cards.FindAll(g => g.fk_GiftCardTypeId != 1 &&
                                                  g.GiftCardType.fk_RegionTypeId != 101 &&
                                                  g.GiftCardType.fk_RegionTypeId != 100 &&
-                                                 g.GiftCardType.fk_RegionTypeId != userRegion));
+                                                 (g.GiftCardType.fk_RegionTypeId != userRegion || userRegion == 1)));
                 
                 listView.ItemsSource = new ObservableCollection<GiftCard>(giftcards);
             }

@@ -281,6 +281,7 @@ namespace giftcardbal.PageView
             // Leaves edit mode first so the screenshot is of the web view and not of the edit
             // panel.
             ToggleEdit(false);
+            editOn = false;
 
             var img = await webViewer.ScreenshotAsync("");
             var giftCardImage = new GiftCardImage();
@@ -352,7 +353,7 @@ namespace giftcardbal.PageView
                     // The bug email carries the card type name and app information so that the
                     // failing query setup can be identified.
                     var content = $"EmailCode={EmailInfo.EmailBugCardQuery}\r\n" +
-                                  $"CardType={ViewModel.GiftCard.GiftCardType.GiftCardTypeName}\r\n" +
+                                  $"CardType={ViewModel.GiftCard.GiftCardType?.GiftCardTypeName}\r\n" +
                                   $"{AppController.Email_AppInfo()}\r\n";
                     App.MobileApp.SendEmail(AppController.app_email, AppController.app_name + " - " + EmailInfo.EmailBugCardQuery,
                         content, new List<EmailAttachment>());
@@ -370,7 +371,7 @@ namespace giftcardbal.PageView
             {
                 await Clipboard.SetTextAsync(value);
                 App.MobileApp.ShortAlert(string.Format(AppResources.CommonFunction_PasteStringType,
-                    AppResources.Common_FieldCardPassword));
+                    AppResources.ResourceManager.GetString("Common_Field" + imgBt.CommandParameter, AppResources.Culture)));
             }
         }
 
@@ -388,6 +389,7 @@ namespace giftcardbal.PageView
             catch (Exception ex)
             {
                 DebugController.Log(ex);
+                App.MobileApp.ShortAlert(AppResources.GiftCardQueryPage_HintFill);
             }
         }
 
@@ -929,12 +931,13 @@ if (typeof cardBalanceLoop == 'undefined') {
                 //卡片資料自動登入成功，可以自動查詢金額等來自html的回應資料
                 var uData = JsonConvert.DeserializeObject<GiftCardQueryBalance>(decodeData);
 
-                if (uData.Balance != null)
+                // Drops everything except digits and dots before parsing, e.g. "NT$1,234.50"
+                // becomes "1234.50" and then "1234.5", whatever the phone's decimal separator. If
+                // nothing is left, or more than one dot remains (e.g. "1.2.3"), the balance stays.
+                double balance;
+                if (uData.Balance != null && double.TryParse(Regex.Replace(uData.Balance, @"[^0-9.]", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out balance))
                 {
-                    // Drops everything except digits and dots before parsing, e.g. "NT$1,234.50"
-                    // becomes "1234.50" and then "1234.5". If nothing is left, or more than one
-                    // dot remains (e.g. "1.2.3"), double.Parse throws.
-                    ViewModel.Balance = double.Parse(Regex.Replace(uData.Balance, @"[^0-9.]", "")).ToString();
+                    ViewModel.Balance = balance.ToString();
                 }
 
                 if (uData.Expiry != null)

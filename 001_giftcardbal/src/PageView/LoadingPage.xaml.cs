@@ -262,7 +262,12 @@ namespace giftcardbal.PageView
 
                 stepCode.Add(503);
 
-                if (!encryptionRequired)
+                // As in Init, the welcome page comes first until it has been seen.
+                if (!(setting.Tutorial_AppWelcome ?? false))
+                {
+                    App.Current.MainPage = new WelcomePage();
+                }
+                else if (!encryptionRequired)
                 {
                     App.Current.MainPage = new AppMasterPage();
                     stepCode.Add(504);

@@ -101,7 +101,11 @@ namespace giftcardbal.PageView
 			catch (Exception ex)
 			{
 				await Controller.FileController.DbFile_Restore("gcb-sqlite-active.db3");
+				// The settings in memory are read back from the restored database, so the new
+				// passcode and hash go with the rolled-back rows.
+				Controller.AppController.DeviceSetting = await App.Database.DeviceSetting_Get();
 				ExceptionController.AzureCrash(ex, new Dictionary<string, string>());
+				App.MobileApp.ShortAlert(Resource.AppResources.AppError + " " + ex.Message);
 			}
 
 			RefreshFeature();
@@ -226,8 +230,18 @@ namespace giftcardbal.PageView
 			FileResult fr = await Controller.FileController.ReadFile("bk", fileName);
 			if (fr.FileExist)
 			{
-				string json = EncryptionController.Decrypt(fr.FileText, Controller.AppController.app_datakey);
-				List<Model.GiftCardBackup> bkList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Model.GiftCardBackup>>(json);
+				List<Model.GiftCardBackup> bkList;
+				try
+				{
+					string json = EncryptionController.Decrypt(fr.FileText, Controller.AppController.app_datakey);
+					bkList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Model.GiftCardBackup>>(json);
+				}
+				catch (Exception ex)
+				{
+					// A damaged file, or one made under another data key, restores nothing.
+					App.MobileApp.ShortAlert(Resource.AppResources.AppError + " " + ex.Message);
+					return;
+				}
 
 				bool isAppend = swRestoreAppend.IsToggled;
 				// In replace mode, all cards are wiped only after the file has been decrypted and
@@ -238,6 +252,9 @@ namespace giftcardbal.PageView
 				foreach (Model.GiftCardBackup bk in bkList)
 				{
 					Model.GiftCard gcBk = bk.GiftCard;
+					// The keys are matched as the backup holds them, so a new id that equals a
+					// later image's old id is not remapped again.
+					Model.GiftCard gcOld = (Model.GiftCard)gcBk.Clone();
 					foreach (Model.GiftCardImage bkimg in bk.GiftCardImage)
 					{
 						// Zeroing the id makes the save insert a new image. The code then reads
@@ -246,11 +263,11 @@ namespace giftcardbal.PageView
 						int oldId = bkimg.GiftCardImageId;
 						bkimg.GiftCardImageId = 0;
 						await Controller.GiftCardController.GiftCardImage_Save(bkimg, "");
-						if (gcBk.fk_GiftCardImageId_PhotoFront == oldId)
+						if (gcOld.fk_GiftCardImageId_PhotoFront == oldId)
 							gcBk.fk_GiftCardImageId_PhotoFront = bkimg.GiftCardImageId;
-						if (gcBk.fk_GiftCardImageId_PhotoBack == oldId)
+						if (gcOld.fk_GiftCardImageId_PhotoBack == oldId)
 							gcBk.fk_GiftCardImageId_PhotoBack = bkimg.GiftCardImageId;
-						if (gcBk.fk_GiftCardImageId_PhotoReceipt == oldId)
+						if (gcOld.fk_GiftCardImageId_PhotoReceipt == oldId)
 							gcBk.fk_GiftCardImageId_PhotoReceipt = bkimg.GiftCardImageId;
 					}
 					// The card is always inserted as a new row. In append mode its description is

@@ -499,7 +499,7 @@ namespace giftcardbal.ViewModel
         public ICommand CmdTipScreenshot { get; protected set; }
         public ICommand CmdTipRecognition { get; protected set; }
 
-        public void CardSave()
+        public async void CardSave()
         {
             GiftCard.CardName = CardName;
             GiftCard.CardNumber = CardNumber;
@@ -530,7 +530,8 @@ namespace giftcardbal.ViewModel
             GiftCard.ReminderActive = ReminderActive;
             GiftCard.ReminderFrequencyWeek = ReminderFrequencyWeek;
             GiftCard.ReminderFixedDate = ReminderFixedDate;
-            GiftCardController.GiftCard_Save(GiftCard);
+            // Awaited, so the reminder and the hidden save button follow a finished save only.
+            await GiftCardController.GiftCard_Save(GiftCard);
 
             try
             {
@@ -692,15 +693,16 @@ namespace giftcardbal.ViewModel
                 if (string.IsNullOrWhiteSpace(card.UserQuerySmsText)) { App.MobileApp.ShortAlert(AppResources.GiftCardDetailCardPage_BalanceSmsValidate); return; }
 
                 // The text "MissCall" means calling the number instead of sending a message.
-                // Dialer errors are ignored here.
+                // Dialer errors are shown to the user.
                 if (card.UserQuerySmsText == "MissCall")
                 {
                     try
                     {
                         PhoneDialer.Open(card.UserQuerySmsPhone);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        App.MobileApp.ShortAlert(ex.Message);
                     }
                 }
                 else
@@ -805,9 +807,9 @@ namespace giftcardbal.ViewModel
             GiftCardController.AppLink_Delete(card);
 
             INavigation nav = ((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation;
-            // After deletion the app pops back if there is a page to return to. Otherwise it
+            // After deletion the app pops back if there is a page under this one. Otherwise it
             // replaces the detail with the card list.
-            if (nav.NavigationStack.Count > 0)
+            if (nav.NavigationStack.Count > 1)
             {
                 await nav.PopAsync();
             }

@@ -417,9 +417,9 @@ namespace giftcardbal.ViewModel
             });
 
             /// 档案取消
-            CmdCardCancel = new Command<string>((key) =>
+            CmdCardCancel = new Command<string>(async (key) =>
             {
-                LoadDataAsync();
+                await LoadDataAsync();
                 if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(null));
                 ShowSave = false;
             });
@@ -440,8 +440,10 @@ namespace giftcardbal.ViewModel
                     popPage.imgCrop= imgCrop;
                     await PopupNavigation.Instance.PushAsync(popPage, true);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    velrelor.lib.mob.Controller.ExceptionController.AzureCrash(ex);
+                    App.MobileApp.ShortAlert(AppResources.AppError + ":" + ex.Message);
                 }
             });
 
