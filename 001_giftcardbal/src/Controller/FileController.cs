@@ -151,7 +151,8 @@ namespace giftcardbal.Controller
         public static async Task<bool> SavePNG(string filePath, byte[] png)
         {
             // Created anew, or emptied when it exists, so no bytes of an older, longer file remain.
-            IFile file = await (await FileSystem.Current.GetFolderFromPathAsync(Path.GetDirectoryName(filePath))).CreateFileAsync(Path.GetFileName(filePath), CreationCollisionOption.ReplaceExisting);
+            IFolder destinationFolder = await FileSystem.Current.GetFolderFromPathAsync(Path.GetDirectoryName(filePath));
+            IFile file = await destinationFolder.CreateFileAsync(Path.GetFileName(filePath), CreationCollisionOption.ReplaceExisting);
             using (MemoryStream memoryStreamHandler = new MemoryStream())
             {
                 await memoryStreamHandler.WriteAsync(png, 0, png.Length);

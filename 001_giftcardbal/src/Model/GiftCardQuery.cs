@@ -66,7 +66,7 @@ namespace giftcardbal.Model
             var balanceText = await vm.WebView.InjectJavascriptAsync(TextOf(QuerySetting.JsCardBalanceSelector));
             double balance;
             if (string.IsNullOrWhiteSpace(balanceText) || balanceText == "null"
-                || !double.TryParse(Regex.Replace(balanceText, @"[^0-9.]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out balance))
+                || !BalanceParse(balanceText, out balance))
             {
                 return false;
             }
@@ -107,6 +107,16 @@ namespace giftcardbal.Model
             }
             await vm.WebView.InjectJavascriptAsync(js);
             return true;
+        }
+
+        /// <summary>
+        /// Reads a balance as a page shows it: everything but digits and dots is dropped, e.g.
+        /// "NT$1,234.50" gives 1234.5, whatever the phone's decimal separator; false when no
+        /// number is left, or more than one dot (e.g. "1.2.3").
+        /// </summary>
+        public static bool BalanceParse(string text, out double balance)
+        {
+            return double.TryParse(Regex.Replace(text, @"[^0-9.]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out balance);
         }
 
         private static bool UrlMatches(string url, string pageUrl)

@@ -931,11 +931,9 @@ if (typeof cardBalanceLoop == 'undefined') {
                 //卡片資料自動登入成功，可以自動查詢金額等來自html的回應資料
                 var uData = JsonConvert.DeserializeObject<GiftCardQueryBalance>(decodeData);
 
-                // Drops everything except digits and dots before parsing, e.g. "NT$1,234.50"
-                // becomes "1234.50" and then "1234.5", whatever the phone's decimal separator. If
-                // nothing is left, or more than one dot remains (e.g. "1.2.3"), the balance stays.
+                // A balance text with no number leaves the balance as it was.
                 double balance;
-                if (uData.Balance != null && double.TryParse(Regex.Replace(uData.Balance, @"[^0-9.]", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out balance))
+                if (uData.Balance != null && GiftCardQuery.BalanceParse(uData.Balance, out balance))
                 {
                     ViewModel.Balance = balance.ToString();
                 }
