@@ -187,7 +187,8 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                phone.Run("menu Settings", "pick pkLanguage German", "tap icontick.png");
+                phone.OpenSettings();
+                phone.Run("pick pkLanguage German", "tap icontick.png");
                 phone.WaitFor(() => phone.Screen.Draw().Contains("[Mehr]"), "the rebuilt shell in German");
                 phone.Run("menu");
                 phone.WaitFor(() => phone.Screen.Draw().Contains("row 0: menubarcardlist.png | Meine Karten"), "the German menu");

@@ -72,7 +72,8 @@ namespace giftcardbal.Tests
         {
             using (var phone = TestPhone.OnCardList())
             {
-                phone.Run("menu Settings", "pick pkLanguage German", "type Editor goodday", "tap icontick.png");
+                phone.OpenSettings();
+                phone.Run("pick pkLanguage German", "type Editor goodday", "tap icontick.png");
                 phone.WaitFor(() => phone.Setting().Purchase_AdFree, "ad free");
                 Assert.True(AdvertController.IsAdFree());
                 phone.WaitFor(() => phone.Screen.Draw().Contains("[Mehr]"), "the rebuilt shell in German");

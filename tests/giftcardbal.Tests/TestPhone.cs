@@ -159,6 +159,16 @@ namespace giftcardbal.Tests
             }
         }
 
+        /// <summary>
+        /// Opens Settings from the menu and waits until the page has read the saved settings; only
+        /// then do its changes show the save button.
+        /// </summary>
+        public void OpenSettings()
+        {
+            Run("menu Settings");
+            WaitFor(() => (Page<PageView.SettingPage>()?.BindingContext as ViewModel.SettingEditViewModel)?.SaveMode == true, "the loaded settings");
+        }
+
         public T Popup<T>() where T : Page
         {
             return PopupNavigation.Instance.PopupStack.OfType<T>().LastOrDefault();
