@@ -3,7 +3,7 @@
 // keeps what it is sent and never grants coins or purchases. It also answers for the card types'
 // balance sites (host balance.example), which check the card accounts of data.json.
 // Start: dotnet run --project stubs/server --urls http://127.0.0.1:8888
-// Seed database: dotnet run --project stubs/server -- --seed 001_giftcardbal/src/Resource/GcbSQLite.db3
+// Seed database: dotnet run --project stubs/server -- --seed giftcardbal/Resource/GcbSQLite.db3
 using giftcardbal.Controller;
 using giftcardbal.Model;
 using lib;
