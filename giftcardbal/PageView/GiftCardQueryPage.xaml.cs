@@ -888,7 +888,7 @@ if (typeof cardBalanceLoop == 'undefined') {
             // UTF-8 text.
             if (Device.RuntimePlatform == Device.UWP)
             {
-                var uwpData = JsonConvert.DeserializeObject<lori.lib.mob.Mobel.UwpData>(jsonData);
+                var uwpData = JsonConvert.DeserializeObject<UwpData>(jsonData);
                 byte[] tmpByte = System.Convert.FromBase64String(uwpData.data);
                 decodeData = Encoding.UTF8.GetString(tmpByte);
             }

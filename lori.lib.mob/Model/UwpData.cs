@@ -1,4 +1,4 @@
-namespace lori.lib.mob.Mobel
+namespace lori.lib.mob.Model
 {
     /// <summary>
     /// What the UWP web view bridge hands over: data is base64 of UTF-8 text.
