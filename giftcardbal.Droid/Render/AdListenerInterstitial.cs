@@ -6,10 +6,10 @@ namespace giftcardbal.Droid.Render
     using lori.lib.mob.Controller;
     public class AdListenerInterstitial : AdListener
     {
-        AdInterstitial adView { get; set; }
+        AdInterstitial interstitial { get; set; }
         public AdListenerInterstitial(AdInterstitial ad)
         {
-            adView = ad;
+            interstitial = ad;
         }
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace giftcardbal.Droid.Render
             base.OnAdClosed();
             try
             {
-                adView.LoadAd();
+                interstitial.LoadAd();
             }
             catch (Exception e)
             {

@@ -52,9 +52,9 @@ namespace giftcardbal.Droid.Render
             }
             catch (System.Exception e)
             {
-                var ex = new System.Collections.Generic.Dictionary<string, string>();
-                ex.Add("Toast", message);
-                ExceptionController.AzureCrash(e, ex);
+                var properties = new System.Collections.Generic.Dictionary<string, string>();
+                properties.Add("Toast", message);
+                ExceptionController.AzureCrash(e, properties);
             }
         }
 
@@ -66,9 +66,9 @@ namespace giftcardbal.Droid.Render
             }
             catch (System.Exception e)
             {
-                var ex = new System.Collections.Generic.Dictionary<string, string>();
-                ex.Add("Toast", message);
-                ExceptionController.AzureCrash(e, ex);
+                var properties = new System.Collections.Generic.Dictionary<string, string>();
+                properties.Add("Toast", message);
+                ExceptionController.AzureCrash(e, properties);
             }
         }
 

@@ -41,7 +41,7 @@ namespace giftcardbal.Controller
             return false;
         }
 
-        public static void RenderInsterstitialAd()
+        public static void RenderInterstitialAd()
         {
             {
                 if (IsAdFree() == false)
@@ -50,8 +50,8 @@ namespace giftcardbal.Controller
                     int advertForEvery = App.AdvertisementCardRate;
                     if (App.AdvertisementCardCount >= (advertForEvery - 1))
                     {
-                        bool ss = DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().ShowAd();
-                        if (ss)
+                        bool shown = DependencyService.Get<lori.lib.mob.Model.IAdInterstitial>().ShowAd();
+                        if (shown)
                         {
                             App.AdvertisementCardCount = -1;
                         }

@@ -123,8 +123,8 @@ namespace giftcardbal.Controller
                     //notify
                     if (showMsg && !string.IsNullOrWhiteSpace(remoteUser.UserMessage))
                     {
-                        var l=JsonConvert.DeserializeObject<List<AppUserMessage>>(remoteUser.UserMessage);
-                        App.MobileApp.LongAlert(l.First().Message);
+                        var messages=JsonConvert.DeserializeObject<List<AppUserMessage>>(remoteUser.UserMessage);
+                        App.MobileApp.LongAlert(messages.First().Message);
 
                     }
                     return true;

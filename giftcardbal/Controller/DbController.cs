@@ -98,8 +98,8 @@ where giftcardimageid not in (
         #region "GiftCard"
         public async Task<List<GiftCard>> GiftCard_GetList()
         {
-            var l = await database.Table<GiftCard>().ToListAsync();
-            foreach (var gc in l)
+            var giftCardList = await database.Table<GiftCard>().ToListAsync();
+            foreach (var gc in giftCardList)
             {
                 gc.GiftCardType = await GiftCardType_Get(gc.fk_GiftCardTypeId);
                 if (gc.GiftCardType == null)
@@ -107,7 +107,7 @@ where giftcardimageid not in (
                     gc.GiftCardType = await GiftCardType_Get(1);
                 }
             }
-            return l;
+            return giftCardList;
         }
 
         public Task<GiftCard> GiftCard_Get(int id)
@@ -219,12 +219,12 @@ where giftcardimageid not in (
         #region "GiftCardTypeQuery"
         public async Task<GiftCardTypeQuery> GiftCardTypeQuery_Get(int id)
         {
-            var l = await database.Table<GiftCardTypeQuery>().Where(i => i.GiftCardTypeQueryId == id).FirstOrDefaultAsync();
-            if (l != null)
+            var query = await database.Table<GiftCardTypeQuery>().Where(i => i.GiftCardTypeQueryId == id).FirstOrDefaultAsync();
+            if (query != null)
             {
-                EncryptionModelController.DecryptGiftCardTypeQuery(new List<GiftCardTypeQuery>() { l });
+                EncryptionModelController.DecryptGiftCardTypeQuery(new List<GiftCardTypeQuery>() { query });
             }
-            return l;
+            return query;
         }
 
         public Task<int> GiftCardTypeQuery_Save(GiftCardTypeQuery item)

@@ -319,26 +319,26 @@ namespace giftcardbal.Controller
             // restored database could be applied to it on the next open.
             string dbShmFileName =  Controller.DbController.DbFileName + "-shm";
             string dbShmFilePath = App.MobileApp.GetDbPath(dbShmFileName);
-            IFile b4 = await FileSystem.Current.GetFileFromPathAsync(dbShmFilePath);
-            if(b4 !=null)
+            IFile shmFile = await FileSystem.Current.GetFileFromPathAsync(dbShmFilePath);
+            if(shmFile !=null)
             {
-                await b4.DeleteAsync();
+                await shmFile.DeleteAsync();
             }
 
             string dbWalFileName = Controller.DbController.DbFileName + "-wal";
             string dbWalFilePath = App.MobileApp.GetDbPath(dbWalFileName);
-            IFile b5 = await FileSystem.Current.GetFileFromPathAsync(dbWalFilePath);
-            if (b5 !=null)
+            IFile walFile = await FileSystem.Current.GetFileFromPathAsync(dbWalFilePath);
+            if (walFile !=null)
             {
-                await b5.DeleteAsync();
+                await walFile.DeleteAsync();
             }
 
             string dbFileName = Controller.DbController.DbFileName;
             string dbFilePath = App.MobileApp.GetDbPath(dbFileName);
-            IFile b6 = await FileSystem.Current.GetFileFromPathAsync(dbFilePath);
-            if (b6 != null)
+            IFile dbFile = await FileSystem.Current.GetFileFromPathAsync(dbFilePath);
+            if (dbFile != null)
             {
-                await b6.DeleteAsync();
+                await dbFile.DeleteAsync();
             }
 
 

@@ -104,11 +104,11 @@ namespace giftcardbal.Controller
 
                 // Each card owns the four reminder ids CardReminder gives it (GiftCardId*10+5 to
                 // GiftCardId*10+8).
-                int eventId1 = item.GiftCardId * 10 + 5;
-                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1);
-                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+1);
-                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+2);
-                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(eventId1+3);
+                int reminderId = item.GiftCardId * 10 + 5;
+                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(reminderId);
+                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(reminderId+1);
+                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(reminderId+2);
+                Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(reminderId+3);
             }
             catch(System.Exception ex)
             {

@@ -29,20 +29,20 @@ namespace giftcardbal.Controller
             // Passing true lets the client dispose the handler together with it.
             client = new HttpClient(gzipHandler, true) { Timeout = TimeSpan.FromSeconds(30) };
         }
-        public static async Task<HttpResult> HttpGetWithLogin(string url, bool beerer = true)
+        public static async Task<HttpResult> HttpGetWithLogin(string url, bool bearer = true)
         {
-            var HttpResult = await HttpGet(url, true);
+            var result = await HttpGet(url, true);
             // The login popup opens on 401, as in the POST variant. The result is returned either
             // way, so callers still have to handle the failure themselves.
-            if (HttpResult.StatusCode == HttpStatusCode.Unauthorized)
+            if (result.StatusCode == HttpStatusCode.Unauthorized)
             {
                 PopupLoginPage popup = new PopupLoginPage();
                 await PopupNavigation.Instance.PushAsync(popup,true);
                 
             }
-            return HttpResult;
+            return result;
         }
-        public static async Task<HttpResult> HttpGet(string url, bool beerer = true)
+        public static async Task<HttpResult> HttpGet(string url, bool bearer = true)
         {
             DebugController.Log("Get Url:" + url);
             HttpResult result = new HttpResult();
@@ -73,19 +73,19 @@ namespace giftcardbal.Controller
             }
             return result;
         }
-        public static async Task<HttpResult> HttpPostWithLogin(string url, HttpContent content, bool beerer = true)
+        public static async Task<HttpResult> HttpPostWithLogin(string url, HttpContent content, bool bearer = true)
         {
-            var HttpResult = await HttpPost(url, content, true);
-            if (HttpResult.StatusCode == HttpStatusCode.Unauthorized)
+            var result = await HttpPost(url, content, true);
+            if (result.StatusCode == HttpStatusCode.Unauthorized)
             {
                 PopupLoginPage popup = new PopupLoginPage();
                 await PopupNavigation.Instance.PushAsync(popup, true);
 
             }
-            return HttpResult;
+            return result;
         }
 
-        public static async Task<HttpResult> HttpPost(string url, HttpContent content, bool beerer = true)
+        public static async Task<HttpResult> HttpPost(string url, HttpContent content, bool bearer = true)
         {
             DebugController.Log("Post Url:" + url);
             HttpResult result = new HttpResult();

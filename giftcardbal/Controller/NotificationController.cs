@@ -86,7 +86,7 @@ namespace giftcardbal.Controller
         {
             // Each card uses ids from GiftCardId*10+5 to *10+8. Card 12, for example, uses 125 to
             // 128. They never end in 0, as the general reminders' 100, 110 and 120 do.
-            int mulId = card.GiftCardId * 10 + 5;
+            int reminderId = card.GiftCardId * 10 + 5;
             if (card.ReminderActive)
             {
                 var title = AppResources.Notification_ReminderGiftCardTitle;
@@ -96,11 +96,11 @@ namespace giftcardbal.Controller
                 if (DateTime.Now < card.ReminderFixedDate)
                 {
                     var date = card.ReminderFixedDate;
-                    CrossLocalNotifications.Current.Show(title, desc, mulId, date);
+                    CrossLocalNotifications.Current.Show(title, desc, reminderId, date);
                 }
                 else
                 {
-                    CrossLocalNotifications.Current.Cancel(mulId);
+                    CrossLocalNotifications.Current.Cancel(reminderId);
                 }
 
                 if (card.ReminderFrequencyWeek > 0)
@@ -113,24 +113,24 @@ namespace giftcardbal.Controller
                     var date2 = date.AddDays(card.ReminderFrequencyWeek * 7 * 2);
                     var date3 = date.AddDays(card.ReminderFrequencyWeek * 7 * 3);
 
-                    CrossLocalNotifications.Current.Show(title, desc, mulId + 1, date1);
-                    CrossLocalNotifications.Current.Show(title, desc, mulId + 2, date2);
-                    CrossLocalNotifications.Current.Show(title, desc, mulId + 3, date3);
+                    CrossLocalNotifications.Current.Show(title, desc, reminderId + 1, date1);
+                    CrossLocalNotifications.Current.Show(title, desc, reminderId + 2, date2);
+                    CrossLocalNotifications.Current.Show(title, desc, reminderId + 3, date3);
                 }
                 else
                 {
-                    CrossLocalNotifications.Current.Cancel(mulId + 1);
-                    CrossLocalNotifications.Current.Cancel(mulId + 2);
-                    CrossLocalNotifications.Current.Cancel(mulId + 3);
+                    CrossLocalNotifications.Current.Cancel(reminderId + 1);
+                    CrossLocalNotifications.Current.Cancel(reminderId + 2);
+                    CrossLocalNotifications.Current.Cancel(reminderId + 3);
                 }
                 return;
             }
 
             // An inactive reminder cancels all four of the card's ids.
-            CrossLocalNotifications.Current.Cancel(mulId);
-            CrossLocalNotifications.Current.Cancel(mulId + 1);
-            CrossLocalNotifications.Current.Cancel(mulId + 2);
-            CrossLocalNotifications.Current.Cancel(mulId + 3);
+            CrossLocalNotifications.Current.Cancel(reminderId);
+            CrossLocalNotifications.Current.Cancel(reminderId + 1);
+            CrossLocalNotifications.Current.Cancel(reminderId + 2);
+            CrossLocalNotifications.Current.Cancel(reminderId + 3);
         }
     }
 }

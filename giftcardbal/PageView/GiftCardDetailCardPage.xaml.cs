@@ -43,7 +43,7 @@ namespace giftcardbal.PageView
 
             // Ads
             AdvertController.RenderAd(adMob, adMicrosoft, imgBanner);
-            AdvertController.RenderInsterstitialAd();
+            AdvertController.RenderInterstitialAd();
             // Passes this page's appearance count to the ad control each time the page appears.
             adMob.AppearingCount = AppearingCount;
 

@@ -107,8 +107,8 @@ namespace giftcardbal.PageView
                     // Aggregate throws on an empty sequence, hence the Count guard above. At most
                     // five names are joined and "&" is escaped. For example, "A" and "B & C" give
                     // "A, B &amp; C".
-                    var fix = cards.Where(c => c.fk_GiftCardTypeId == 1 ? (c.CardName != null) : (c.Description != AppResources.GiftCardListPage_DemoCard)).Select(c => c.fk_GiftCardTypeId == 1 ? c.CardName : c.GiftCardType.GiftCardTypeName).Take(5).Select(c => c.Replace("&", "&amp;")).Aggregate((x, y) => x + ", " + y);
-                    title = String.Format("{0}", fix);
+                    var cardNames = cards.Where(c => c.fk_GiftCardTypeId == 1 ? (c.CardName != null) : (c.Description != AppResources.GiftCardListPage_DemoCard)).Select(c => c.fk_GiftCardTypeId == 1 ? c.CardName : c.GiftCardType.GiftCardTypeName).Take(5).Select(c => c.Replace("&", "&amp;")).Aggregate((x, y) => x + ", " + y);
+                    title = String.Format("{0}", cardNames);
                 }
                 
                 // With no qualifying cards, the title passed here is empty.

@@ -211,26 +211,26 @@ namespace giftcardbal.PageView
 
                 var gc = ViewModel.GiftCard;
                 var gcQuery = ViewModel.GiftCardQuery;
-                var pDic = new Dictionary<string, string>();
+                var properties = new Dictionary<string, string>();
 
-                pDic.Add("GiftCardTypeId", gc.fk_GiftCardTypeId.ToString());
-                pDic.Add("GiftCardType", (gc.GiftCardType == null).ToString());
-                pDic.Add("GoToQueryPageAsync_Message", GoToQueryPageAsync_Message);
+                properties.Add("GiftCardTypeId", gc.fk_GiftCardTypeId.ToString());
+                properties.Add("GiftCardType", (gc.GiftCardType == null).ToString());
+                properties.Add("GoToQueryPageAsync_Message", GoToQueryPageAsync_Message);
 
 
                 if (gc.GiftCardType!=null)
                 {
-                    pDic.Add("GiftCardType.fk_GiftCardTypeQueryId", gc.GiftCardType.fk_GiftCardTypeQueryId.ToString());
+                    properties.Add("GiftCardType.fk_GiftCardTypeQueryId", gc.GiftCardType.fk_GiftCardTypeQueryId.ToString());
                 }
 
                 // QuerySetting is checked only when both parents are present, so the report never
                 // dereferences a null query.
                 if (gc.GiftCardType != null && gcQuery != null)
                 {
-                    pDic.Add("GiftCardQuery.QuerySetting", (gcQuery.QuerySetting == null).ToString());
+                    properties.Add("GiftCardQuery.QuerySetting", (gcQuery.QuerySetting == null).ToString());
                 }
 
-                ExceptionController.AzureCrash(new Exception( "Query Setting Error"), pDic);
+                ExceptionController.AzureCrash(new Exception( "Query Setting Error"), properties);
             }
 
             return isNull;
@@ -929,20 +929,20 @@ if (typeof cardBalanceLoop == 'undefined') {
             else
             {
                 //卡片資料自動登入成功，可以自動查詢金額等來自html的回應資料
-                var uData = JsonConvert.DeserializeObject<GiftCardQueryBalance>(decodeData);
+                var queryBalance = JsonConvert.DeserializeObject<GiftCardQueryBalance>(decodeData);
 
                 // A balance text with no number leaves the balance as it was.
                 double balance;
-                if (uData.Balance != null && GiftCardQuery.BalanceParse(uData.Balance, out balance))
+                if (queryBalance.Balance != null && GiftCardQuery.BalanceParse(queryBalance.Balance, out balance))
                 {
                     ViewModel.Balance = balance.ToString();
                 }
 
-                if (uData.Expiry != null)
+                if (queryBalance.Expiry != null)
                 {
                     // "\\n" and "\\t" are the two-character texts backslash-n and backslash-t as
                     // they appear in JSON-escaped page text, not real line breaks or tabs.
-                    ViewModel.ExpiryDate = uData.Expiry
+                    ViewModel.ExpiryDate = queryBalance.Expiry
                         .Replace("\\n", "").Replace("\\t", "").Replace("\"", "").Replace("Expiry:", "").Trim();
                 }
 

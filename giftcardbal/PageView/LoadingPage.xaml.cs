@@ -64,9 +64,9 @@ namespace giftcardbal.PageView
                 // upgrade                
                 await DeviceUpgradeLogicBase.Upgrade();
 
-                var c = await DependencyService.Get<velrelor.lib.mob.Controller.ILocalize>().GetCurrentCultureInfo();
-                Resource.AppResources.Culture = c;
-                DependencyService.Get<velrelor.lib.mob.Controller.ILocalize>().SetLocale(c);
+                var culture = await DependencyService.Get<velrelor.lib.mob.Controller.ILocalize>().GetCurrentCultureInfo();
+                Resource.AppResources.Culture = culture;
+                DependencyService.Get<velrelor.lib.mob.Controller.ILocalize>().SetLocale(culture);
 
                 // Not awaited, so ad warmup runs alongside the remaining startup steps.
                 App.MobileApp.AdWarmup(); // preload ads

@@ -92,10 +92,10 @@ namespace giftcardbal.PageView
             // Rebuilding creates new row objects, so switching the text option discards any number
             // or PIN marks and any reordering.
             FeedbackList = new List<SelectableData<FeedbackItem>>();
-            List<string> l = new List<string>();
+            List<string> lines = new List<string>();
 
             if (swOptionAllText.IsToggled)
-                l.AddRange(TextList);
+                lines.AddRange(TextList);
             else
             {
                 foreach (var str in TextList)
@@ -104,12 +104,12 @@ namespace giftcardbal.PageView
                     // "1234". Lines with no digits are dropped entirely.
                     var s = Regex.Replace(str, "[^0-9]", "");
                     if (!string.IsNullOrWhiteSpace(s))
-                        l.Add(s);
+                        lines.Add(s);
                 }
             }
 
             // create list
-            foreach (var str in l)
+            foreach (var str in lines)
             {
 				var fb = new SelectableData<FeedbackItem>() { Data = new FeedbackItem() { Text = str } };
 

@@ -20,10 +20,10 @@ namespace giftcardbal.PageView
             base.OnAppearing();
 
             // Runs on every appearance, so the policy page reloads each time.
-            GetLang();
+            LoadPrivacyPage();
         }
 
-		void GetLang()
+		void LoadPrivacyPage()
 		{
 			var url = AppController.app_apiurl + "/zh/help/appprivacy?type=app&mode=help";
 			webView.ContentType= Xam.Plugin.WebView.Abstractions.Enumerations.WebViewContentType.Internet;

@@ -69,7 +69,7 @@ namespace giftcardbal.PageView
             var smsTemplateFormat = Regex.Split(SmsSetting.SmsTemplate, "({.*?})").Where(f=>!string.IsNullOrWhiteSpace(f)).ToList();
             foreach (var f in smsTemplateFormat)
             {
-                var smsTemaplteDisplay = new SmsItem();
+                var smsTemplateDisplay = new SmsItem();
 
                 //check is contain zero number format pattern '0000'
                 if (f.IndexOf(":") >= 0)
@@ -78,20 +78,20 @@ namespace giftcardbal.PageView
                     // 4)"; every '0' and ':' is removed from the whole piece, including any inside
                     // the name.
                     int zeroCount = f.Count(c => c == '0');
-                    smsTemaplteDisplay.Display = f.Replace("0", "").Replace(":", "") + "(Last " + zeroCount.ToString() + ")";
+                    smsTemplateDisplay.Display = f.Replace("0", "").Replace(":", "") + "(Last " + zeroCount.ToString() + ")";
                 }
                 else
                 {
-                    smsTemaplteDisplay.Display = f;
+                    smsTemplateDisplay.Display = f;
                 }
                 // check is variable or fixed string
                 if (f.IndexOf("{") >= 0)
                 {
-                    smsTemaplteDisplay.IsVisible = true;
+                    smsTemplateDisplay.IsVisible = true;
                 }
                 var templateSelect = new SelectableData<SmsItem>()
                 {
-                    Data = smsTemaplteDisplay
+                    Data = smsTemplateDisplay
                 };
                 SmsList.Add(templateSelect);
             }
@@ -210,13 +210,13 @@ namespace giftcardbal.PageView
                 // Rows are joined with single spaces after trimming, so template spacing is
                 // normalised; an empty placeholder input still adds a separating space. Aggregate
                 // without a seed needs at least one row, hence the count check.
-                var smsTempalte = smsList.Select(f => f.Data.IsVisible ? f.Data.Input : f.Data.Display)
+                var smsText = smsList.Select(f => f.Data.IsVisible ? f.Data.Input : f.Data.Display)
                     .Select(f=>f==null ?"" : f.ToString().Trim())
                     .Aggregate((x, y) => x + " " + y);
 
-                this.lbSmsText.Text = smsTempalte;
+                this.lbSmsText.Text = smsText;
                 App.CurrentCard.UserQuerySmsPhone = lbSmsPhone.Text;
-                App.CurrentCard.UserQuerySmsText = smsTempalte;
+                App.CurrentCard.UserQuerySmsText = smsText;
 
                 // Each unfocus saves the composed text with the card, so manual edits in lbSmsText
                 // are overwritten by the builder on the next unfocus.

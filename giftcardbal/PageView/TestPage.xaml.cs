@@ -99,7 +99,7 @@ namespace giftcardbal.PageView
         {
             // 1 marks "no front photo"; the front image key is only set when the id differs from
             // 1.
-            int photoid = 1;
+            int photoId = 1;
             if (!string.IsNullOrWhiteSpace(photo))
             {
                 var gci = new GiftCardImage();
@@ -109,16 +109,16 @@ namespace giftcardbal.PageView
                 gci.ImageBlob = Convert.FromBase64String(photo);
                 await GiftCardController.GiftCardImage_Save(gci, "");
                 // The id is read from the image after the save, so the save must finish first.
-                photoid = gci.GiftCardImageId;
+                photoId = gci.GiftCardImageId;
             }
-            int rid = 1;
+            int receiptId = 1;
             if (!string.IsNullOrWhiteSpace(receipt))
             {
                 var gci = new GiftCardImage();
                 gci.ThumbnailBlob = Convert.FromBase64String(receipt);
                 gci.ImageBlob = Convert.FromBase64String(receipt);
                 await GiftCardController.GiftCardImage_Save(gci, "");
-                rid = gci.GiftCardImageId;
+                receiptId = gci.GiftCardImageId;
             }
             var type = GiftCardTypeController.GiftCardTypeList.FirstOrDefault(g => g.GiftCardTypeId == gcId);
             var gc = new GiftCard();
@@ -133,12 +133,12 @@ namespace giftcardbal.PageView
             gc.CardNumber = gcNumber;
             gc.CardPassword = gcPassword;
             gc.Description = Resource.AppResources.GiftCardListPage_DemoCard;
-            if (photoid != 1) { 
-                gc.fk_GiftCardImageId_PhotoFront = photoid;
+            if (photoId != 1) { 
+                gc.fk_GiftCardImageId_PhotoFront = photoId;
             }
-            if (rid != 1)
+            if (receiptId != 1)
             {
-                gc.fk_GiftCardImageId_PhotoReceipt = rid;
+                gc.fk_GiftCardImageId_PhotoReceipt = receiptId;
             }
 
             await GiftCardController.GiftCard_Save(gc, true);

@@ -120,7 +120,7 @@ namespace giftcardbal.ViewModel
             }
 
             LoadBalanceIcons();
-            onAppearingImage();
+            LoadImagesAsync();
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace giftcardbal.ViewModel
         /// cancel has returned. Photo ids of 0 or less show the bundled placeholder. A stored
         /// thumbnail is preferred over the full image.
         /// </summary>
-        protected async Task onAppearingImage()
+        protected async Task LoadImagesAsync()
         {
             giftcardbal.Model.GiftCard gc = GiftCard;
 
@@ -622,13 +622,13 @@ namespace giftcardbal.ViewModel
                         // own. The bounds checks let the last group hold one or two digits.
                         for (int j = 0; j < numbers.Count; j++)
                         {
-                            string subsubstring = "";
-                            if (j < numbers.Count) { subsubstring = subsubstring + numberString[j] + " "; }
+                            string digitGroup = "";
+                            if (j < numbers.Count) { digitGroup = digitGroup + numberString[j] + " "; }
                             j++;
-                            if (j < numbers.Count) { subsubstring = subsubstring + numberString[j] + " "; }
+                            if (j < numbers.Count) { digitGroup = digitGroup + numberString[j] + " "; }
                             j++;
-                            if (j < numbers.Count) { subsubstring = subsubstring + numberString[j] + " "; }
-                            list.Add(subsubstring);
+                            if (j < numbers.Count) { digitGroup = digitGroup + numberString[j] + " "; }
+                            list.Add(digitGroup);
                         }
                         // The list is never empty here because the number has at least one
                         // non-blank character, which Aggregate needs. For "1234", the groups "1 2
@@ -647,9 +647,9 @@ namespace giftcardbal.ViewModel
             {
                 // The command parameter must be a member name of CardPhotoType; any other text
                 // makes Enum.Parse throw.
-                CardPhotoType cpt = (CardPhotoType)Enum.Parse(typeof(CardPhotoType), key);
+                CardPhotoType photoType = (CardPhotoType)Enum.Parse(typeof(CardPhotoType), key);
                 ImageEditViewModel imageVM = new ImageEditViewModel();
-                imageVM.ImageType = cpt;
+                imageVM.ImageType = photoType;
                 App.ImageEditViewModel = imageVM;
                 ImagePage imagePage = new ImagePage(imageVM);
                 imagePage.BindingContext = imageVM;

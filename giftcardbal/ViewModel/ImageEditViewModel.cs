@@ -566,24 +566,24 @@ namespace giftcardbal.ViewModel
 
                     GiftCardImage.ImageBlob = albumByteArray;
 
-                    var fileTemp1 = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
-                    if (fileTemp1 != null) await fileTemp1.DeleteAsync();
+                    var fileTemp = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
+                    if (fileTemp != null) await fileTemp.DeleteAsync();
                     break;
 
                 case Device.UWP:
                     file = await PhotoController.PickPhoto(currentPage);
                     if (file == null || string.IsNullOrWhiteSpace(file.Path) || !ImageCheckExtension(file.Path)) return;
 
-                    var sampleImageiOS = ImageService.Instance.LoadFile(file.Path)
+                    var sampleImageUwp = ImageService.Instance.LoadFile(file.Path)
                                                     .WithCache(FFImageLoading.Cache.CacheType.Disk)
                                                     .DownSample(width: 1500, height: 1500);
 
-                    var albumByteArrayiOS = FileController.GetByteArray(await sampleImageiOS.AsJPGStreamAsync(80));
+                    var albumByteArrayUwp = FileController.GetByteArray(await sampleImageUwp.AsJPGStreamAsync(80));
 
-                    GiftCardImage.ImageBlob = albumByteArrayiOS;
+                    GiftCardImage.ImageBlob = albumByteArrayUwp;
 
-                    var fileTemp = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
-                    if (fileTemp != null) await fileTemp.DeleteAsync();
+                    var fileTempUwp = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
+                    if (fileTempUwp != null) await fileTempUwp.DeleteAsync();
                     break;
 
                 case Device.macOS:
@@ -592,9 +592,9 @@ namespace giftcardbal.ViewModel
 
                     var sImageFile = ImageService.Instance.LoadFile(selectedImage);
 
-                    var sampleImageFileBS = FileController.GetByteArray(await sImageFile.AsJPGStreamAsync(80));
+                    var fileByteArray = FileController.GetByteArray(await sImageFile.AsJPGStreamAsync(80));
 
-                    GiftCardImage.ImageBlob = sampleImageFileBS;
+                    GiftCardImage.ImageBlob = fileByteArray;
                     break;
 
                 default:
@@ -659,15 +659,15 @@ namespace giftcardbal.ViewModel
                     file = await PhotoController.TakePhoto(currentPage, PhotoController.FOLDER_CARD);
                     if (file == null || string.IsNullOrWhiteSpace(file.Path) || !ImageCheckExtension(file.Path)) return;
 
-                    var sampleImageiOS = ImageService.Instance.LoadFile(file.Path)
+                    var sampleImageUwp = ImageService.Instance.LoadFile(file.Path)
                                                     .WithCache(FFImageLoading.Cache.CacheType.Disk)
                                                     .DownSample(width: 1500, height: 1500);
 
-                    var albumByteArrayiOS = FileController.GetByteArray(await sampleImageiOS.AsJPGStreamAsync(80));
+                    var albumByteArrayUwp = FileController.GetByteArray(await sampleImageUwp.AsJPGStreamAsync(80));
 
-                    GiftCardImage.ImageBlob = albumByteArrayiOS;
-                    var fileTempiOS = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
-                    if (fileTempiOS != null) await fileTempiOS.DeleteAsync();
+                    GiftCardImage.ImageBlob = albumByteArrayUwp;
+                    var fileTempUwp = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(file.Path);
+                    if (fileTempUwp != null) await fileTempUwp.DeleteAsync();
                     break;
 
                 case Device.macOS:
