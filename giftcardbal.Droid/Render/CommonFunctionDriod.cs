@@ -33,7 +33,7 @@ namespace giftcardbal.Droid.Render
         public bool WebJsAvailable()
         {
             // True from API level 19 upward.
-            return (int)global::Android.OS.Build.VERSION.SdkInt >= 19;
+            return global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat;
         }
 
         public void DeviceLog(string log)

@@ -25,7 +25,7 @@ namespace giftcardbal.Controller
     {
         public static string ReadResourceFile(string fileName)
         {
-            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream($"giftcardbal.Resource.{fileName}");
+            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(AppController.RESOURCENAMESPACE + fileName);
             // Disposing the reader also disposes the resource stream.
             using (StreamReader reader = new StreamReader(stream))
             {
@@ -229,13 +229,13 @@ namespace giftcardbal.Controller
         public static string ImagePath(string filename)
         {
             string platform = Device.RuntimePlatform;
-            if (platform == "iOS")
+            if (platform == Device.iOS)
                 return filename;
-            else if (platform == "Android")
+            else if (platform == Device.Android)
                 return filename;
-            else if (platform == "macOS")
+            else if (platform == Device.macOS)
                 return filename;
-            else if (platform == "UWP")
+            else if (platform == Device.UWP)
                 return System.IO.Path.Combine("Assets", filename);
 
             return filename;
@@ -260,7 +260,7 @@ namespace giftcardbal.Controller
             // if it doesn't exist, copy it from the resources
             if (!File.Exists(fullPathToFile))
             {
-                using (BinaryReader br = new BinaryReader(assembly.GetManifestResourceStream("giftcardbal.Resource." + resourceFileName)))
+                using (BinaryReader br = new BinaryReader(assembly.GetManifestResourceStream(AppController.RESOURCENAMESPACE + resourceFileName)))
                 {
                     using (BinaryWriter bw = new BinaryWriter(new FileStream(fullPathToFile, FileMode.Create)))
                     {

@@ -73,7 +73,7 @@ namespace giftcardbal.PageView
                 AppSetting setting = await App.Database.AppSetting_Get(AppSettingKey.Has_VisitedAppGiftCard);
                 // Help is never shown automatically in demo mode or on macOS, and those visits
                 // leave the flag unset.
-                if (setting.SettingValue != "true" && App.IsDemoMode == false && Device.RuntimePlatform != "macOS")
+                if (setting.SettingValue != "true" && App.IsDemoMode == false && Device.RuntimePlatform != Device.macOS)
                 {
                     PopupHelpPage page = new PopupHelpPage();
                     page.PopupHelpType = PopupHelpType.AppGiftCard;
@@ -88,7 +88,7 @@ namespace giftcardbal.PageView
             else
             {
                 AppSetting setting = await App.Database.AppSetting_Get(AppSettingKey.Has_VisitedAppGiftCardCustomise);
-                if (setting.SettingValue != "true" && App.IsDemoMode == false && Device.RuntimePlatform != "macOS")
+                if (setting.SettingValue != "true" && App.IsDemoMode == false && Device.RuntimePlatform != Device.macOS)
                 {
                     PopupHelpPage page = new PopupHelpPage();
                     page.PopupHelpType = PopupHelpType.AppGiftCardCustomise;

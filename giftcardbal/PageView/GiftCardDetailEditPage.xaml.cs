@@ -20,9 +20,8 @@ namespace giftcardbal.PageView
             // Must run first: builds the named controls from the XAML.
             InitializeComponent();
 
-            // Device.RuntimePlatform is compared as a plain string, so the speaker image stays
-            // visible on every other platform.
-            if (Device.RuntimePlatform == "macOS")
+            // The speaker image stays visible on every other platform.
+            if (Device.RuntimePlatform == Device.macOS)
             {
                 imgSpeaker.IsVisible = false;
             }

@@ -13,7 +13,7 @@ namespace giftcardbal.PageView {
         public GiftCardDetailPage() {
             InitializeComponent();
             Title = AppResources.GiftCardDetailPage_Title;
-            if (Device.RuntimePlatform == "macOS") {
+            if (Device.RuntimePlatform == Device.macOS) {
                 NavigationPage.SetHasBackButton(this, false);
             }
         }

@@ -66,7 +66,7 @@ namespace giftcardbal.PageView
                         // When an interstitial was shown the rest of setup is skipped on every
                         // platform except UWP, leaving it for the next OnAppearing once the advert
                         // closes.
-                        if (Device.RuntimePlatform != "UWP")
+                        if (Device.RuntimePlatform != Device.UWP)
                             return;
                     }
                     else

@@ -30,7 +30,7 @@ namespace giftcardbal.PageView
             imageEditViewModel.LoadDataAsync();
 
             // turn on the crop again, to force refresh on windows
-            if(Device.RuntimePlatform == "UWP")
+            if(Device.RuntimePlatform == Device.UWP)
             {
                 // UWP only: setting a near-zero RotationX changes the crop view's transform
                 // without a visible tilt, so the control is refreshed after the view model has
@@ -58,14 +58,14 @@ namespace giftcardbal.PageView
         {
             // Other platforms hide the action buttons while either entry has focus; UWP keeps them
             // shown.
-            if (Device.RuntimePlatform != "UWP")
+            if (Device.RuntimePlatform != Device.UWP)
             {
                 xlAction.IsVisible = false;
             }
         }
         private void EtCardNumber_Unfocused(object sender, FocusEventArgs e)
         {
-            if (Device.RuntimePlatform != "UWP")
+            if (Device.RuntimePlatform != Device.UWP)
             {
                 xlAction.IsVisible = true;
             }

@@ -37,7 +37,7 @@ namespace giftcardbal.PageView
 
         private void GetLang()
         {
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 DeviceLanguage = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
             }
@@ -81,7 +81,7 @@ namespace giftcardbal.PageView
             // Bundled files are named "{PopupHelpType}_{HelpLanguage}.html", so each enum value
             // needs one file per supported language; UWP serves them from under "Assets/".
             string local = $"Help/help/{this.PopupHelpType.ToString()}_{HelpLanguage}.html";
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 local = $"Assets/{local}";
             }

@@ -19,7 +19,7 @@ namespace giftcardbal.PageView
         public PopupImagePage(ViewModel.ImageEditViewModel bc, GiftCard gc)
         {
 			InitializeComponent();
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 Content.WidthRequest = 500;
             }

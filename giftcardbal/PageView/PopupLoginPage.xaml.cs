@@ -16,7 +16,7 @@ namespace giftcardbal.PageView
         public PopupLoginPage()
         {
             InitializeComponent();
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 // On UWP the width is fixed so the popup does not span the whole window.
                 this.Content.WidthRequest = 500;

@@ -22,7 +22,7 @@ namespace giftcardbal.PageView
 		{
 			InitializeComponent();
 
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 this.Content.WidthRequest = 500;
             }

@@ -21,7 +21,7 @@ namespace giftcardbal.PageView
             // The view model is set after InitializeComponent, so the XAML bindings for e-mail,
             // device ID, language list and coupon resolve against this instance.
             this.BindingContext = new SettingEditViewModel();
-            if (Xamarin.Forms.Device.RuntimePlatform == "UWP")
+            if (Xamarin.Forms.Device.RuntimePlatform == Device.UWP)
                 this.pkLanguage.BackgroundColor = Color.White;
         }
 
