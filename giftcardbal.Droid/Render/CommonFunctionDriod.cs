@@ -85,15 +85,13 @@ namespace giftcardbal.Droid.Render
         public string GetVersion()
         {
             var context = Android.App.Application.Context;
-            var version = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
-            return version;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
 
         public int GetBuild()
         {
             var context = Android.App.Application.Context;
-            int build = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
-            return build;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
         }
 
         /// <summary>
@@ -165,7 +163,6 @@ namespace giftcardbal.Droid.Render
 
         public void ClipBoardPaste(string text, string field)
         {
-            var tokenSource2 = new CancellationTokenSource();
             // Runs on a background task, since Instrumentation cannot send key events from the
             // main thread.
             Task.Factory.StartNew(

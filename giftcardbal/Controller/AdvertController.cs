@@ -26,7 +26,7 @@ namespace giftcardbal.Controller
         {
             if (IsAdFree())
             {
-                ((image.Parent as StackLayout)).IsVisible = false;
+                (image.Parent as StackLayout).IsVisible = false;
                 return false;
             }
             int adRandom = lib.Util.RandomHelper.GetRandomNumber(0, GcbBannerList.Count);

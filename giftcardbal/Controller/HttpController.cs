@@ -194,9 +194,8 @@ namespace giftcardbal.Controller
 
         public static bool Browser_ValidateUrlFormat(string url)
         {
-            Uri u = null;
             // Only an absolute URI can be opened or loaded, so relative text is refused.
-            if (Uri.TryCreate(url, UriKind.Absolute, out u))
+            if (Uri.TryCreate(url, UriKind.Absolute, out _))
             {
                 return true;
             }

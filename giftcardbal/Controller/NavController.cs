@@ -91,9 +91,9 @@ namespace giftcardbal.Controller
         {
             Page lastpage = nav.NavigationStack.LastOrDefault();
             // Counts how many times an ad page has been left for another page.
-            if (lastpage != null && lastpage is IAdPage)
+            if (lastpage is IAdPage adPage)
             {
-                (lastpage as IAdPage).AppearingCount++;
+                adPage.AppearingCount++;
             }
             await nav.PushAsync(page);
         }

@@ -68,9 +68,8 @@ namespace giftcardbal.Controller
                     DefaultCamera = CameraDevice.Rear
                 });
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
                 await page.DisplayAlert("", Resource.AppResources.SubmitCardPage_TakePhotoError, Resource.AppResources.AppOk);
             }
             return null;
@@ -97,9 +96,8 @@ namespace giftcardbal.Controller
                     MaxWidthHeight = 1500, // limit to 1500px width and height measured on the long side of photo.
                 });
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
                 await page.DisplayAlert("", Resource.AppResources.SubmitCardPage_PickPhotoError, Resource.AppResources.AppOk);
             }
             return null;

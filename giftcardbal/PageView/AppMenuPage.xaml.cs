@@ -81,10 +81,8 @@ namespace giftcardbal.PageView
             string strVersion;
             string strStore= AppController.app_store;
             string strAppver= AppController.app_version;
-            string strBuild= AppController.app_build;
 
-            // Only store and app version are shown; the build number read above is not part of the
-            // label.
+            // Only store and app version are shown; the build number is not part of the label.
             strVersion = strStore + "-" + strAppver;
 
             lbVersion.Text = strVersion;

@@ -108,7 +108,7 @@ namespace giftcardbal.PageView
                     // five names are joined and "&" is escaped. For example, "A" and "B & C" give
                     // "A, B &amp; C".
                     var cardNames = cards.Where(c => c.fk_GiftCardTypeId == 1 ? (c.CardName != null) : (c.Description != AppResources.GiftCardListPage_DemoCard)).Select(c => c.fk_GiftCardTypeId == 1 ? c.CardName : c.GiftCardType.GiftCardTypeName).Take(5).Select(c => c.Replace("&", "&amp;")).Aggregate((x, y) => x + ", " + y);
-                    title = String.Format("{0}", cardNames);
+                    title = cardNames;
                 }
                 
                 // With no qualifying cards, the title passed here is empty.

@@ -619,7 +619,7 @@ elDom;
             for (var i = 0; i < fieldList.Count; i++)
             {
                 fieldList[i].Id = (i + 1).ToString();
-                fieldList[i].Sequence = (i + 1).ToString() + ": ".ToString();
+                fieldList[i].Sequence = (i + 1).ToString() + ": ";
             }
 
             List<string> fieldListSelection = new List<string>();

@@ -80,7 +80,7 @@ namespace giftcardbal.PageView
         {
             // Bundled files are named "{PopupHelpType}_{HelpLanguage}.html", so each enum value
             // needs one file per supported language; UWP serves them from under "Assets/".
-            string local = $"Help/help/{this.PopupHelpType.ToString()}_{HelpLanguage}.html";
+            string local = $"Help/help/{this.PopupHelpType}_{HelpLanguage}.html";
             if (Device.RuntimePlatform == Device.UWP)
             {
                 local = $"Assets/{local}";

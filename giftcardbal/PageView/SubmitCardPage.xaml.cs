@@ -31,9 +31,8 @@ namespace giftcardbal.PageView
 
             // This runs on every appearance, so the text is rebuilt from the current binding.
             // Without a GiftCard, lbCard keeps its previous text.
-            if (BindingContext != null && BindingContext is giftcardbal.Model.GiftCard)
+            if (BindingContext is giftcardbal.Model.GiftCard card)
             {
-                giftcardbal.Model.GiftCard card = (giftcardbal.Model.GiftCard)BindingContext;
                 string txt = Resource.AppResources.Common_FieldCardType + "=" + card.GiftCardTypeName
                             + "\r\n" + Resource.AppResources.Common_FieldCardNumber + "=" + card.CardNumber
                             + "\r\n" + Resource.AppResources.Common_FieldCardPassword + "=" + card.CardPassword

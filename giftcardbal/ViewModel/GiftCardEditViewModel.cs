@@ -653,9 +653,9 @@ namespace giftcardbal.ViewModel
                 App.ImageEditViewModel = imageVM;
                 ImagePage imagePage = new ImagePage(imageVM);
                 imagePage.BindingContext = imageVM;
-                // Requires the main page to be a FlyoutPage whose Detail hosts the navigation
+                // Requires the main page to be a MasterDetailPage whose Detail hosts the navigation
                 // stack. The same cast is used by every navigating command here.
-                await NavController.Nav(((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation, imagePage);
+                await NavController.Nav((Application.Current.MainPage as MasterDetailPage).Detail.Navigation, imagePage);
             });
 
             CmdWebOpen = new Command<string>(async (key) =>
@@ -680,7 +680,7 @@ namespace giftcardbal.ViewModel
                 if (string.IsNullOrWhiteSpace(card.CardNumber)) { App.MobileApp.ShortAlert(AppResources.GiftCardDetailCardPage_BalanceOnlineValidate); }
                 await GiftCardController.GiftCard_Save(card);
 
-                await NavController.GoToQueryPageAsync(((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation, card, true, false);
+                await NavController.GoToQueryPageAsync((Application.Current.MainPage as MasterDetailPage).Detail.Navigation, card, true, false);
             });
 
 
@@ -763,7 +763,7 @@ namespace giftcardbal.ViewModel
                     App.GiftCardEditViewModel = null;
                     GiftCardDetailPage cardDetailPage = new GiftCardDetailPage();
                     // On a successful sync the current page is replaced by a fresh detail page.
-                    await NavController.NavWithoutCurrentPage(((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation, cardDetailPage);
+                    await NavController.NavWithoutCurrentPage((Application.Current.MainPage as MasterDetailPage).Detail.Navigation, cardDetailPage);
 
 
                 }
@@ -806,7 +806,7 @@ namespace giftcardbal.ViewModel
             await GiftCardController.GiftCard_Delete(card);
             GiftCardController.AppLink_Delete(card);
 
-            INavigation nav = ((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail.Navigation;
+            INavigation nav = (Application.Current.MainPage as MasterDetailPage).Detail.Navigation;
             // After deletion the app pops back if there is a page under this one. Otherwise it
             // replaces the detail with the card list.
             if (nav.NavigationStack.Count > 1)
@@ -815,7 +815,7 @@ namespace giftcardbal.ViewModel
             }
             else
             {
-                ((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new GiftCardListPage());
+                (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new GiftCardListPage());
             }
 
         }
@@ -837,7 +837,6 @@ namespace giftcardbal.ViewModel
             if (newCard.fk_GiftCardImageId_PhotoFront > 0)
             {
                 gci = await GiftCardController.GiftCardImage_Get(newCard.fk_GiftCardImageId_PhotoFront);
-                var oldimage = gci.Clone();
                 // Clearing the id lets the save create a new image record. The save fills the new
                 // id into gci, which the next line reads, so the copy never points at the
                 // original's photos.
@@ -849,7 +848,6 @@ namespace giftcardbal.ViewModel
             if (newCard.fk_GiftCardImageId_PhotoBack > 0)
             {
                 gci = await GiftCardController.GiftCardImage_Get(newCard.fk_GiftCardImageId_PhotoBack);
-                var oldimage = gci.Clone();
                 gci.GiftCardImageId = 0;
                 await GiftCardController.GiftCardImage_Save(gci, "");
                 newCard.fk_GiftCardImageId_PhotoBack = gci.GiftCardImageId;
@@ -858,14 +856,13 @@ namespace giftcardbal.ViewModel
             if (newCard.fk_GiftCardImageId_PhotoReceipt > 0)
             {
                 gci = await GiftCardController.GiftCardImage_Get(newCard.fk_GiftCardImageId_PhotoReceipt);
-                var oldimage = gci.Clone();
                 gci.GiftCardImageId = 0;
                 await GiftCardController.GiftCardImage_Save(gci, "");
                 newCard.fk_GiftCardImageId_PhotoReceipt = gci.GiftCardImageId;
             }
 
             await GiftCardController.GiftCard_Save(newCard, isNewItem: false);
-            ((FlyoutPage)Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new GiftCardListPage());
+            (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new GiftCardListPage());
 
         }
     }
