@@ -8,12 +8,12 @@ using Xunit;
 namespace giftcardbal.Tests
 {
     /// <summary>
-    /// J27: the app's Android side as the shared app calls it.
+    /// The app's Android side as the shared app calls it.
     /// </summary>
     public class AndroidTests
     {
         [Fact]
-        public void J27_ToastVersionAndEmailWithPrivateFileCopiedToDownloads()
+        public void ToastVersionAndEmailWithPrivateFileCopiedToDownloads()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -52,7 +52,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J27_ClipboardPasteTypesIntoFocusedField()
+        public void ClipboardPasteTypesIntoFocusedField()
         {
             using (var phone = TestPhone.OnCardList())
             {

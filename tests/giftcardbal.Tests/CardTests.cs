@@ -31,7 +31,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J4_CardListSortsByName_TapOpensTheCard()
+        public void CardListSortsByName_TapOpensTheCard()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -47,7 +47,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J5_AddCardFromCatalogue()
+        public void AddCardFromCatalogue()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -69,7 +69,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J5_SearchWithoutMatchOffersOtherCard()
+        public void SearchWithoutMatchOffersOtherCard()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -83,7 +83,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J7_EditSaveCopyDelete()
+        public void EditSaveCopyDelete()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -105,7 +105,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J6_RefreshCatalogueFromServer()
+        public void RefreshCatalogueFromServer()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {

@@ -43,7 +43,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J8_PickedPhotoSavedWithThumbnail_MovesClamped()
+        public void PickedPhotoSavedWithThumbnail_MovesClamped()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -77,7 +77,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J9_TextRecognisedFromPhoto_NumberSaved()
+        public void TextRecognisedFromPhoto_NumberSaved()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -96,7 +96,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J11_J12_SmsComposedFromTemplate_HotlineDialled()
+        public void SmsComposedFromTemplate_HotlineDialled()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -114,7 +114,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J10_J12_OtherCardOwnBalancePageAndPhoneFromBalanceTab()
+        public void OtherCardOwnBalancePageAndPhoneFromBalanceTab()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -129,7 +129,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J14_CardReminderScheduledFromEditTab()
+        public void CardReminderScheduledFromEditTab()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -148,7 +148,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J15_AppLinksOpenAddAndEdit()
+        public void AppLinksOpenAddAndEdit()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -167,7 +167,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J16_SubmitCardSendsBothPhotos()
+        public void SubmitCardSendsBothPhotos()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -183,7 +183,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J17_ChosenLanguageReachesTheScreen_AfterRestartToo()
+        public void ChosenLanguageReachesTheScreen_AfterRestartToo()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -199,7 +199,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J22_HelpLoadsOnlinePage_LocalPageOnRequest()
+        public void HelpLoadsOnlinePage_LocalPageOnRequest()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -212,7 +212,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J23_J24_ShareRateAndFooterLinks()
+        public void ShareRateAndFooterLinks()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -227,7 +227,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J25_TestPageSetsUpDemoCards_VideoStaysLoading()
+        public void TestPageSetsUpDemoCards_VideoStaysLoading()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -243,7 +243,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J26_BannerHiddenWhenAdFree_InterstitialEveryThirdCardView()
+        public void BannerHiddenWhenAdFree_InterstitialEveryThirdCardView()
         {
             using (var phone = TestPhone.OnCardList())
             {

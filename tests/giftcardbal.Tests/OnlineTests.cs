@@ -29,7 +29,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J10_CoffeeHouseSiteGivesBalanceAndExpiry_WrongPinSavesNothing()
+        public void CoffeeHouseSiteGivesBalanceAndExpiry_WrongPinSavesNothing()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {
@@ -54,7 +54,7 @@ namespace giftcardbal.Tests
         /// On a phone that writes decimals with a comma, and with a page text holding no number.
         /// </summary>
         [Fact]
-        public void J10_BookStoreScriptedSiteReportsThroughQueryScript()
+        public void BookStoreScriptedSiteReportsThroughQueryScript()
         {
             var culture = System.Globalization.CultureInfo.CurrentCulture;
             using (var phone = TestPhone.OnCardList(server: true))
@@ -79,7 +79,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J10_FlowCardFilledByHand_PasteLearnsField_FillUsesItAfterAd()
+        public void FlowCardFilledByHand_PasteLearnsField_FillUsesItAfterAd()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {
@@ -103,7 +103,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J13_MissingQuerySettingFetchedFromServer()
+        public void MissingQuerySettingFetchedFromServer()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {
@@ -121,7 +121,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J18_RegisterLoginRestore_WrongPasswordRefused()
+        public void RegisterLoginRestore_WrongPasswordRefused()
         {
             using (var phone = TestPhone.OnCardList(server: true))
             {

@@ -19,7 +19,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J19_StoreGivesNothingUnpaid_CoinsRedeemFeature()
+        public void StoreGivesNothingUnpaid_CoinsRedeemFeature()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -40,7 +40,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J20_J3_EncryptionStoresCardsEncrypted_PasscodeUnlocksNextStart()
+        public void EncryptionStoresCardsEncrypted_PasscodeUnlocksNextStart()
         {
             using (var phone = TestPhone.OnCardList())
             {
@@ -66,7 +66,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J21_BackupThenRestoreAppendsOrReplaces()
+        public void BackupThenRestoreAppendsOrReplaces()
         {
             using (var phone = TestPhone.OnCardList())
             {

@@ -8,7 +8,7 @@ namespace giftcardbal.Tests
     public class StartTests
     {
         [Fact]
-        public void J1_J2_FreshPhoneWalksWelcomeTour_NextStartGoesToCardList()
+        public void FreshPhoneWalksWelcomeTour_NextStartGoesToCardList()
         {
             using (var phone = TestPhone.Start())
             {

@@ -11,9 +11,9 @@ using Xunit;
 namespace giftcardbal.Tests
 {
     /// <summary>
-    /// The slips mended in place, each through the app's own code.
+    /// The rules the jobs rest on, each through the app's own code.
     /// </summary>
-    public class MendTests
+    public class RuleTests
     {
         [Fact]
         public void DeletingCardCancelsItsRemindersOnly()
@@ -68,7 +68,7 @@ namespace giftcardbal.Tests
         }
 
         [Fact]
-        public void J17_SettingsShowSavedLanguage_CouponsTurnOnAdFreeAndTestMode()
+        public void SettingsShowSavedLanguage_CouponsTurnOnAdFreeAndTestMode()
         {
             using (var phone = TestPhone.OnCardList())
             {
